@@ -1,0 +1,23 @@
+using System;
+using System.Threading.Tasks;
+
+namespace KidsBookTeacher
+{
+    public static class LogException
+    {
+        public static void LogExceptions(this Task task)
+        {
+            // Runs only when the task faults. Reading t.Exception marks the fault as observed, so
+            // it is not reported as unobserved.
+            task.ContinueWith(
+                t =>
+                {
+                    foreach (var exception in t.Exception.Flatten().InnerExceptions)
+                    {
+                    }
+                },
+                TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+    }
+}

@@ -1,0 +1,24 @@
+using Android.Content;
+using Android.Views;
+using Android.Views.InputMethods;
+using Android.Widget;
+using System;
+using System.ComponentModel;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace KidsBookTeacher.Droid.Renderers {
+	class KeyUpFixEditorRenderer : EditorRenderer {
+		public KeyUpFixEditorRenderer(Android.Content.Context context) : base(context) {
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) {
+			base.OnElementPropertyChanged(sender, e);
+			// Runs once Control exists and the renderer is set. It makes the keyboard's action key
+			// a Done key.
+			if (e.PropertyName.ToLower() == "renderer") {
+				((EditText)Control).ImeOptions = ImeAction.Done;
+			}
+		}
+    }
+}
