@@ -5,7 +5,6 @@ using Xamarin.Forms;
 
 using KidsBookTeacher.Pages;
 using KidsBookTeacher.Database;
-using KidsBookTeacher.Network;
 using KidsBookTeacher.Model;
 using Syncfusion.Licensing;
 using KidsBookTeacher.Helpers;
@@ -51,7 +50,7 @@ namespace KidsBookTeacher
                 // the next access.
                 if (_thumbsfolderpath == null)
                 {
-                    _thumbsfolderpath = imagetool.getFolder(FolderTypeEnum.THUMB);                    
+                    _thumbsfolderpath = imagetool.getFolder(FolderTypeEnum.THUMBNAIL);                    
                 }
                 return _thumbsfolderpath;
             }
@@ -73,7 +72,7 @@ namespace KidsBookTeacher
             {
                 if (_documentsfolderpath == null)
                 {
-                    _documentsfolderpath = imagetool.getFolder(FolderTypeEnum.DOCUMENT);
+                    _documentsfolderpath = imagetool.getFolder(FolderTypeEnum.DOCUMENTS);
                 }
                 return _documentsfolderpath;
             }

@@ -12,6 +12,7 @@ using KidsBookTeacher.Model;
 using KidsBookTeacher.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using MenuItem = Xamarin.Forms.MenuItem;
 using Xamarin.Forms.Xaml;
 
 namespace KidsBookTeacher

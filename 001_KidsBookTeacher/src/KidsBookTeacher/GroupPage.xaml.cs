@@ -171,7 +171,7 @@ namespace KidsBookTeacher
                actions.Add("Enviar informes pendientes aula", () => OnOverflowMenuItemClicked("SENDALL"));
 
                 // The class report entry appears only for class-type groups.
-                if (MasterViewModel.Instance.groupType == GroupViewModel.GroupTypeEnum.Class)
+                if (MasterViewModel.Instance.groupType == GroupType.Group)
                 {
                     actions.Add("Informe del aula", () => OnOverflowMenuItemClicked("GROUPREPORT"));
                 }

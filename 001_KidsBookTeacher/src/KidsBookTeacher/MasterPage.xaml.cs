@@ -178,7 +178,7 @@ namespace KidsBookTeacher
                     }
                 }
                 else
-                        if (menuitem.MenuItemType == Model.MenuItem.MenuItemTypeEnum.SchoolGroup)
+                        if (menuitem.MenuItemType == Model.MenuItem.MenuItemTypeEnum.Group)
                 {
                     //Click on grupo
                     MasterViewModel.Instance.CurrentGroup = menuitem.AssociatedGroup;

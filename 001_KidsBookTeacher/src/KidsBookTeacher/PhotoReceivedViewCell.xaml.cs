@@ -3,6 +3,7 @@ using KidsBookTeacher.ViewModels;
 using System;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
+using MenuItem = Xamarin.Forms.MenuItem;
 using Xamarin.Forms.Xaml;
 
 namespace KidsBookTeacher

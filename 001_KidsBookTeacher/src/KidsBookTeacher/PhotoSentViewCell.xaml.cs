@@ -3,6 +3,7 @@ using System.Linq;
 using KidsBookTeacher.Model;
 using KidsBookTeacher.ViewModels;
 using Xamarin.Forms;
+using MenuItem = Xamarin.Forms.MenuItem;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
 using Dortatro;
@@ -59,7 +60,7 @@ namespace KidsBookTeacher
             // The cell is recycled, so actions removed for one message stay removed for the next;
             // the count check keeps a second Remove from running once Delete is gone.
             var caller = App.Navigation.Navigation.NavigationStack.LastOrDefault().GetType().Name;
-            if (App.CurrentTeacher.IsDirector || ((App.CurrentSchool.Edition == EditionsEnum.PREMIUM) && (App.CurrentTeacher.Permissions.HasFlag(TeacherPermissionsEnum.DeleteMessages)) && (message.Sender == Senders.Teacher)))
+            if (App.CurrentTeacher.IsDirector || ((App.CurrentSchool.Edition == EditionsEnum.PREMIUM) && (App.CurrentTeacher.Permissions.HasFlag(TeacherPermissionsEnum.DeleteMessages)) && (message.Sender == MessageSenderEnum.Teacher)))
             {
                 if (caller.Contains("Broadcast") == false)
                 {
@@ -80,7 +81,7 @@ namespace KidsBookTeacher
                 ShareAction.CommandParameter = message;
 
 
-            if (message.MessageType == MessageTypes.Direct)
+            if (message.MessageType == MessageTypeEnum.Direct)
                 MessageFrame.BackgroundColor = AppColors.SentMessage;
             else
                 MessageFrame.BackgroundColor = AppColors.BroadCastMessage;
@@ -121,7 +122,7 @@ namespace KidsBookTeacher
 
             // This repeats the menu check and also requires the message to belong to the current
             // teacher; directors skip every condition.
-            if ((!App.CurrentTeacher.IsDirector) && ((App.CurrentSchool.Edition != EditionsEnum.PREMIUM) || (!App.CurrentTeacher.Permissions.HasFlag(TeacherPermissionsEnum.DeleteMessages)) || (_Message.Sender != Senders.Teacher) || (_Message.TeacherID != App.CurrentTeacher.ID)))
+            if ((!App.CurrentTeacher.IsDirector) && ((App.CurrentSchool.Edition != EditionsEnum.PREMIUM) || (!App.CurrentTeacher.Permissions.HasFlag(TeacherPermissionsEnum.DeleteMessages)) || (_Message.Sender != MessageSenderEnum.Teacher) || (_Message.TeacherID != App.CurrentTeacher.ID)))
             {
                 UserDialogs.Instance.Alert("Sólo puede borrar sus mensajes.", "Atención");
                 return;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace KidsBookTeacher
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReportPage : ContentPage
     {
     }

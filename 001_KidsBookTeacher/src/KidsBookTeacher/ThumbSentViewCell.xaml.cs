@@ -3,6 +3,7 @@ using KidsBookTeacher.Model;
 using KidsBookTeacher.ViewModels;
 using System;
 using Xamarin.Forms;
+using MenuItem = Xamarin.Forms.MenuItem;
 
 namespace KidsBookTeacher
 {
@@ -62,7 +63,7 @@ namespace KidsBookTeacher
                     ContextActions.Remove(ContextActions[0]);
             }
 
-            if (message.MessageType == Dortatro.Messaging.MessageType.Text)
+            if (message.MessageType == MessageTypeEnum.Direct)
                 MessageFrame.BackgroundColor = Dortatro.AppColors.SentMessage;
             else
                 MessageFrame.BackgroundColor = Dortatro.AppColors.BroadCastMessage;

@@ -11,7 +11,7 @@ namespace Dortatro.Controls
 	class HeadedPieRatingView : ContentView
     {
         public static BindableProperty HeadImgProperty =
-            BindableProperty.Create("HeadImg", typeof(string), typeof(BadgeView),
+            BindableProperty.Create("HeadImg", typeof(string), typeof(HeadedPieRatingView),
                                     "0", BindingMode.OneWay,
                                     propertyChanged: (bindable, oldVal, newVal) =>
                                     {

@@ -3,14 +3,12 @@ using System.Linq;
 using FFImageLoading;
 using Dortatro;
 using Dortatro.Utils;
-using KidsBook;
 using KidsBook.WebAPI;
 using KidsBookTeacher.Model;
 using KidsBookTeacher.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
-using KidsBookTeacher.Pages.Shared;
 using Dortatro.Controls;
 
 namespace KidsBookTeacher.Pages
@@ -75,7 +73,7 @@ namespace KidsBookTeacher.Pages
             // The link check runs first, so text that is a URL opens a link rather than a popup.
             if (calevent.ActionParam != null && URLUtils.IsURL(calevent.ActionParam))
             {
-                calevent.Action = EventActionEnum.OpenURL;
+                calevent.Action = EventActionEnum.OpenBrowser;
             }
             else if (calevent.ActionParam != null && calevent.ActionParam.Length > 0)
             {

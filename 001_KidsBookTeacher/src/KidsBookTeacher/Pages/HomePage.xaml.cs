@@ -1,13 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using MenuItem = Xamarin.Forms.MenuItem;
 using Xamarin.Forms.Xaml;
 using KidsBook.WebAPI;
 using KidsBookTeacher.ViewModels;
-using KidsBookTeacher.Dialogs;
 using KidsBookTeacher.Model;
 using Acr.UserDialogs;
-using KidsBook.Utils;
 using Xamarin.Essentials;
 
 namespace KidsBookTeacher.Pages

@@ -39,7 +39,7 @@ namespace KidsBookTeacher.Pages
                 {
                     // Replacing MainPage drops this page, so Back cannot return to the consent
                     // screen.
-                    Application.Current.MainPage = new NavigationPage(MasterPage.Instance());
+                    Xamarin.Forms.Application.Current.MainPage = new Xamarin.Forms.NavigationPage(MasterPage.Instance());
                 });
             }
             else

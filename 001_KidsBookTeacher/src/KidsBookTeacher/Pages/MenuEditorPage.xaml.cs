@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Common;
 using KidsBookTeacher.ViewModels;
 using KidsBookTeacher.Model;
 using KidsBook.WebAPI;
@@ -10,7 +9,6 @@ using KidsBookTeacher.Database;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using KidsBookTeacher.Interfaces;
 
 namespace KidsBookTeacher.Pages
 {

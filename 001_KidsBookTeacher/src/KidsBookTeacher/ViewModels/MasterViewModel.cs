@@ -16,6 +16,7 @@ using Dortatro.Utils;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using MenuItem = KidsBookTeacher.Model.MenuItem;
 
 namespace KidsBookTeacher.ViewModels
 {
@@ -227,7 +228,7 @@ namespace KidsBookTeacher.ViewModels
             MenuItems.Add(new MenuItem("", "", "", "", MenuItem.MenuItemTypeEnum.Separator));
             // The time register item needs all three: the school setting, a teacher who registers,
             // and the own-device permission.
-            if (CurrentSchool.RegisterTeacherTimes && (CurrentTeacher.RegisterTimesType != TeacherRegType.TeacherDoesntRegister) && App.CurrentTeacher.Permissions.HasFlag(TeacherPermissionsEnum.RegisterFromOwnDevice))
+            if (CurrentSchool.RegisterTeacherTimes && (CurrentTeacher.RegisterTimesType != RegisterHoursTypeEnum.TeacherDoesntRegister) && App.CurrentTeacher.Permissions.HasFlag(TeacherPermissionsEnum.RegisterFromOwnDevice))
             {
                 MenuItems.Add(new MenuItem("TIMEREG", "Registro horario", "", "ic_clock", MenuItem.MenuItemTypeEnum.MenuOption));
             }
@@ -253,7 +254,7 @@ namespace KidsBookTeacher.ViewModels
         {
             // The local copy counts as current only when its SHA1 equals document.Hash. The file
             // name is the ID plus the content-type extension, for example 42 plus that extension.
-            return Hashes.SHA1(System.IO.Path.Combine(App.imagetool.getFolder(FolderTypeEnum.DOCUMENT), document.ID.ToString() + DocumentUtils.GetFileExtension(document.ContentType))) == document.Hash;
+            return Hashes.SHA1(System.IO.Path.Combine(App.imagetool.getFolder(FolderTypeEnum.DOCUMENTS), document.ID.ToString() + DocumentUtils.GetFileExtension(document.ContentType))) == document.Hash;
         }
 
         public async Task<bool> DownloadDocument(WebAPI api, Document document, CancellationTokenSource cts)

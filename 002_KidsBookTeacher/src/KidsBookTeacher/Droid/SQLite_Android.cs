@@ -4,6 +4,8 @@ using System;
 using System.IO;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(KidsBookTeacher.Droid.SQLite_Android))]
+
 namespace KidsBookTeacher.Droid {
 	public class SQLite_Android : ISQLite {
 

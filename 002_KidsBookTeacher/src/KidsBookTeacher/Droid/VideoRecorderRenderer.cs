@@ -76,7 +76,7 @@ namespace KidsBookTeacher.Droid {
         private void Recorder_Info(object sender, MediaRecorder.InfoEventArgs e) {
 			videoview.StopPlayback();
 			recorder.Release();
-			Element.RaiseRecorded();
+			Element.RaiseRecorded(EventArgs.Empty);
 		}
 
         public void SurfaceCreated(ISurfaceHolder holder) {

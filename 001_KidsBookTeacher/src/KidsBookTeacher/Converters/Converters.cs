@@ -1,0 +1,102 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+using Dortatro;
+using KidsBookTeacher.Model;
+
+namespace KidsBook.Converters
+{
+    public class InverseBooleanConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => !(value is bool b && b);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => !(value is bool b && b);
+    }
+
+    /// <summary>True when there is a value.</summary>
+    public class NullBooleanConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value != null;
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    /// <summary>Picks between the two texts of the parameter "whenTrue|whenFalse".</summary>
+    public class ConditionalStringConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var options = ((string)parameter).Split('|');
+            return value is bool b && b ? options[0] : options[1];
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    /// <summary>Minutes since midnight as "HH:mm"; 0, meaning none, gives an empty text.</summary>
+    public class MinutesToStringConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var minutes = value is int m ? m : 0;
+            return minutes > 0 ? TimeSpan.FromMinutes(minutes).ToString(@"hh\:mm") : "";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    /// <summary>Short month name of an event's date, e.g. "DIC".</summary>
+    public class CalendarMonthConverter : IValueConverter
+    {
+        static readonly CultureInfo spanish = new CultureInfo("es-ES");
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value is DateTime date ? date.ToString("MMM", spanish).TrimEnd('.').ToUpperInvariant() : "";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    /// <summary>Background of an event by its type.</summary>
+    public class CalendarColorConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            switch (value is CalendarEventType type ? type : CalendarEventType.Normal)
+            {
+                case CalendarEventType.Closed:
+                    return AppColors.CalendarClosedEventLight;
+                case CalendarEventType.Meeting:
+                    return Color.Orange;
+                case CalendarEventType.Excursion:
+                    return Color.Green;
+                default:
+                    return AppColors.CalendarNormalEventLight;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    /// <summary>Icon of what a tap on the event does.</summary>
+    public class CalendarActionImageConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            switch (value is EventActionEnum action ? action : EventActionEnum.None)
+            {
+                case EventActionEnum.OpenPopup:
+                    return "ic_info";
+                case EventActionEnum.OpenBrowser:
+                    return "ic_web2";
+                case EventActionEnum.Call:
+                    return "ic_phone";
+                default:
+                    return "";
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+}

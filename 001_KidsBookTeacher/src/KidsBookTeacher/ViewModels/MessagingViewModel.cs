@@ -1,0 +1,166 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Dortatro.Utils;
+using KidsBook.WebAPI;
+using KidsBookTeacher.Database;
+using KidsBookTeacher.Model;
+using Xamarin.Forms;
+
+namespace KidsBookTeacher.ViewModels
+{
+    /// <summary>The conversation with the current pupil's family, and the download of new messages.</summary>
+    class MessagingViewModel : BaseViewModel
+    {
+        static MessagingViewModel _instance;
+
+        public static MessagingViewModel Instance
+        {
+            get
+            {
+                if (_instance == null) _instance = new MessagingViewModel();
+                return _instance;
+            }
+        }
+
+        public NotifyList<Message> Messages { get; } = new NotifyList<Message>();
+
+        /// <summary>The current pupil's messages, oldest first.</summary>
+        public void LoadData()
+        {
+            Messages.Clear();
+            var student = MasterViewModel.Instance.CurrentStudent;
+            if (student != null)
+            {
+                Messages.AddRange(DBManager.getDB().Database.Table<Message>().Where(x => x.StudentID == student.ID).OrderBy(x => x.Timestamp).ToList());
+            }
+            Messages.Notify();
+        }
+
+        /// <summary>Marks the current pupil's messages read and clears their new-message marks.</summary>
+        public void MarkMessagesAsReaded()
+        {
+            var student = MasterViewModel.Instance.CurrentStudent;
+            if (student == null) return;
+            var db = DBManager.getDB().Database;
+            db.Execute("UPDATE Messages2 SET Readed = 1 WHERE StudentID = ?", student.ID);
+            UpdateNewMessageMarks();
+            student.HasNewMessages = false;
+            student.HasNewPrivateMessages = false;
+        }
+
+        /// <summary>Deletes a message on the server and here, after the person confirms.</summary>
+        public async Task DeleteMessage(Message message)
+        {
+            if (!await UserDialogs.Instance.ConfirmAsync("¿Está seguro que quiere borrar el mensaje?", "Aviso", "SI", "NO")) return;
+            using (var dlg = UserDialogs.Instance.Loading("Eliminando"))
+            {
+                if (!WebAPI.CheckConnection(true)) return;
+                try
+                {
+                    bool deleted;
+                    using (var api = new WebAPI())
+                    {
+                        deleted = await api.getAPI.DeleteMessage(message.ServerID);
+                    }
+                    if (deleted)
+                    {
+                        RemoveMessage(message.ID);
+                    }
+                }
+                catch (Exception e)
+                {
+                    dlg.Hide();
+                    UserDialogs.Instance.Alert(WebAPI.GetExceptionMessage(e), "", "OK");
+                }
+            }
+        }
+
+        /// <summary>Downloads the new messages of a pupil (or of the whole school when null) and tells the lists.</summary>
+        public static async Task DownloadNewMessages(Student student)
+        {
+            if (!WebAPI.CheckConnection()) return;
+            try
+            {
+                using (var api = new WebAPI())
+                {
+                    await DownloadNewMessages(api, student, true);
+                }
+            }
+            catch (Exception)
+            {
+                // A notice that cannot be fetched now is fetched with the next sync.
+            }
+        }
+
+        /// <summary>
+        /// Stores the messages received since the newest one stored, with their thumbnails, and
+        /// marks the pupils with unread ones; with notify, the open lists reload.
+        /// </summary>
+        public static async Task DownloadNewMessages(WebAPI api, Student student, bool notify)
+        {
+            var db = DBManager.getDB().Database;
+            int schoolID = App.CurrentTeacher.SchoolID;
+            int since = db.ExecuteScalar<int>("SELECT COALESCE(MAX(_id),0) FROM Messages2 WHERE SchoolID = ? AND Sender <> ?", schoolID, (int)MessageSenderEnum.Teacher);
+            var messages = await api.getAPI.GetNewMessages(since, student?.ID).ConfigureAwait(false);
+            if (messages == null) return;
+            foreach (var message in messages)
+            {
+                if (db.Find<Message>(message.ID) != null) continue;
+                message.ServerID = message.ID;
+                if (message.Thumb != null)
+                {
+                    StreamUtils.SaveByteArrayToFile(message.ThumbFileName, message.Thumb);
+                    message.IsThumb = true;
+                }
+                db.Insert(message);
+            }
+            UpdateNewMessageMarks();
+            if (notify)
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    MessagingCenter.Send("", "NewMessages", student?.ID.ToString());
+                    if (student != null && MasterViewModel.Instance.CurrentStudent?.ID == student.ID)
+                    {
+                        Instance.LoadData();
+                    }
+                });
+            }
+        }
+
+        /// <summary>Drops the messages that were deleted elsewhere, once each.</summary>
+        public static void RemoveDeletedMessages()
+        {
+            var db = DBManager.getDB().Database;
+            foreach (var deleted in db.Table<DeletedMessage>().Where(x => !x.Deleted).ToList())
+            {
+                RemoveMessage(deleted.DeletedMessageID);
+                deleted.Deleted = true;
+                db.Update(deleted);
+            }
+        }
+
+        static void RemoveMessage(int id)
+        {
+            var db = DBManager.getDB().Database;
+            var message = db.Find<Message>(id);
+            if (message == null) return;
+            foreach (var file in new[] { message.PhotoFilename, message.ThumbFileName })
+            {
+                if (!string.IsNullOrEmpty(file) && File.Exists(file)) File.Delete(file);
+            }
+            db.Delete(message);
+        }
+
+        /// <summary>A pupil, and its group, is marked while it has unread messages from the family.</summary>
+        static void UpdateNewMessageMarks()
+        {
+            var db = DBManager.getDB().Database;
+            db.Execute("UPDATE Students SET HasNewMessages = EXISTS(SELECT 1 FROM Messages2 WHERE StudentID = Students._id AND Readed = 0 AND Sender <> ?), HasNewPrivateMessages = EXISTS(SELECT 1 FROM Messages2 WHERE StudentID = Students._id AND Readed = 0 AND Sender <> ? AND IsPrivate = 1)", (int)MessageSenderEnum.Teacher, (int)MessageSenderEnum.Teacher);
+            db.Execute("UPDATE Groups SET HasNewMessages = EXISTS(SELECT 1 FROM Students WHERE GroupID = Groups._id AND HasNewMessages = 1), HasNewPrivateMessages = EXISTS(SELECT 1 FROM Students WHERE GroupID = Groups._id AND HasNewPrivateMessages = 1)");
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace KidsBookTeacher.Tests
+{
+    /// <summary>Runs the app on the launcher (the phone) with the person's touches, one a line.</summary>
+    public class Phone : IDisposable
+    {
+        public string DataDir { get; } = Path.Combine(Path.GetTempPath(), "kidsbook-phone-" + Guid.NewGuid().ToString("N"));
+
+        public static string RepoRoot
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppContext.BaseDirectory);
+                while (!File.Exists(Path.Combine(dir.FullName, "KidsBookTeacher.sln"))) dir = dir.Parent;
+                return dir.FullName;
+            }
+        }
+
+        /// <summary>The build output of a project of stubs/, in the tests' own configuration.</summary>
+        public static string Built(string project)
+        {
+            var configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
+            return Path.Combine(RepoRoot, "stubs", project, "bin", configuration, "net10.0", project + ".dll");
+        }
+
+        /// <summary>Starts the app, gives it the touches and returns everything the phone printed.</summary>
+        public string Run(string server, params string[] touches)
+        {
+            var args = "--data \"" + DataDir + "\"" + (server == null ? "" : " --server " + server);
+            return Start("Launcher", args, string.Join("\n", touches) + "\n", TimeSpan.FromSeconds(120));
+        }
+
+        public static string Start(string project, string args, string input, TimeSpan timeout)
+        {
+            var info = new ProcessStartInfo("dotnet", "\"" + Built(project) + "\" " + args)
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            using (var process = Process.Start(info))
+            {
+                var output = process.StandardOutput.ReadToEndAsync();
+                var errors = process.StandardError.ReadToEndAsync();
+                process.StandardInput.Write(input);
+                process.StandardInput.Close();
+                if (!process.WaitForExit((int)timeout.TotalMilliseconds))
+                {
+                    process.Kill(true);
+                }
+                return output.Result + errors.Result;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
+        }
+    }
+}
