@@ -1,7 +1,11 @@
 // Stand-in for Plugin.Permissions: the phone's runtime permissions. The first request of a permission
 // asks the person (a Phone.Dialog confirm with Permitir/Denegar); the answer is remembered for the
-// rest of the run. Until answered, a permission is Denied, as Android reports it.
+// rest of the run, and a grant is kept by the phone (a file beside the app's storage) for later runs,
+// as Android keeps it. Until answered, a permission is Denied, as Android reports it.
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Phone;
 using Plugin.Permissions.Abstractions;
@@ -20,6 +24,20 @@ namespace Plugin.Permissions
         readonly object gate = new object();
         readonly Dictionary<Permission, PermissionStatus> answered = new Dictionary<Permission, PermissionStatus>();
         readonly Dictionary<Permission, Request> pending = new Dictionary<Permission, Request>();
+
+        /// <summary>The phone's record of the permissions the person granted the app.</summary>
+        static string GrantsFile => Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? ".", ".permissions");
+
+        PermissionsImplementation()
+        {
+            if (File.Exists(GrantsFile))
+            {
+                foreach (var line in File.ReadAllLines(GrantsFile))
+                {
+                    if (Enum.TryParse(line, out Permission permission)) answered[permission] = PermissionStatus.Granted;
+                }
+            }
+        }
 
         public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission)
         {
@@ -105,6 +123,7 @@ namespace Plugin.Permissions
             lock (gate)
             {
                 answered[permission] = status;
+                File.WriteAllLines(GrantsFile, answered.Where(a => a.Value == PermissionStatus.Granted).Select(a => a.Key.ToString()));
                 if (!pending.TryGetValue(permission, out request))
                 {
                     return;

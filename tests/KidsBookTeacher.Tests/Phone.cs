@@ -30,6 +30,15 @@ namespace KidsBookTeacher.Tests
             return Path.Combine(RepoRoot, "stubs", project, "bin", configuration, "net10.0", project + ".dll");
         }
 
+        /// <summary>A first sign-in: credentials, remembered password, storage permission, onboarding and the legal terms.</summary>
+        public static string[] FirstSignIn(string user, string password, bool remember = true)
+        {
+            var touches = new System.Collections.Generic.List<string> { "type UserEntry " + user, "type PasswordEntry " + password };
+            if (remember) touches.Add("toggle SavePassword");
+            touches.AddRange(new[] { "tap Acceder", "pick 1", "tap >", "tap >", "tap >", "tap >", "tap Fin", "toggle TermsOfService", "toggle PrivacyPolicy", "tap Aceptar" });
+            return touches.ToArray();
+        }
+
         /// <summary>Starts the app, gives it the touches and returns everything the phone printed.</summary>
         public string Run(string server, params string[] touches)
         {

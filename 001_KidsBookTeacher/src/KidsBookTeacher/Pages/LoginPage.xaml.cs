@@ -257,10 +257,12 @@ namespace KidsBookTeacher.Pages
                                             Where(i => i.SchoolID == App.CurrentTeacher.SchoolID && !i.Frozen).Any();
                                         MasterViewModel master = MasterViewModel.Instance;
                                         GroupViewModel vm = GroupViewModel.Instance;
-                                        GroupPage.Instance().BindingContext = vm;
 
                                         if (HasGroups)
                                         {
+                                            // The pupil list binds to the current group, which
+                                            // exists only when the school has an active group.
+                                            GroupPage.Instance().BindingContext = vm;
                                             // Onboarding is skipped only when both the terms and
                                             // the onboarding flags are already set to "1".
                                             if (Preferences.Get("TermsAndConditions", "") == "1" && Preferences.Get("OnBoarding", "") == "1")

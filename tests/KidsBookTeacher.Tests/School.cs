@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace KidsBookTeacher.Tests
+{
+    /// <summary>The school's server stand-in, on a free port of this machine, with fresh seed data.</summary>
+    public class School : IDisposable
+    {
+        readonly Process process;
+
+        public string Url { get; }
+
+        public School() : this("")
+        {
+        }
+
+        /// <summary>A server started with its settings changed, e.g. "--min-version 2".</summary>
+        public static School With(string args) => new School(args);
+
+        School(string args)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Url = "http://127.0.0.1:" + port;
+            process = Process.Start(new ProcessStartInfo("dotnet", "\"" + Phone.Built("Server") + "\" --urls " + Url + " " + args)
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            });
+            process.OutputDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            var until = DateTime.UtcNow.AddSeconds(30);
+            while (true)
+            {
+                try
+                {
+                    using (var client = new TcpClient()) client.Connect(IPAddress.Loopback, port);
+                    return;
+                }
+                catch (SocketException) when (DateTime.UtcNow < until)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            process.Kill(true);
+            process.Dispose();
+        }
+    }
+}
