@@ -115,6 +115,10 @@ namespace Launcher
                 case ListView list:
                     PrintList(list, name, sb);
                     return;
+                case BoxView box when box.WidthRequest >= 8 && box.HeightRequest >= 8:
+                    // A badge (a coloured dot), e.g. new messages.
+                    sb.Append("badge").Append(name).Append(": ●").Append(box.BackgroundColor == Color.Red ? " (rojo)" : "").Append('\n');
+                    return;
             }
             if (tap != "")
             {
@@ -172,7 +176,7 @@ namespace Launcher
                 case ViewCell view:
                     var sb = new StringBuilder();
                     Print(view.View, sb);
-                    return string.Join(" · ", sb.ToString().Split('\n').Where(l => l != "").Select(l => l.StartsWith("label") ? l.Substring(l.IndexOf(": ") + 2) : l));
+                    return string.Join(" · ", sb.ToString().Split('\n').Where(l => l != "").Select(l => l.StartsWith("label") || l.StartsWith("badge") ? l.Substring(l.IndexOf(": ") + 2) : l));
                 default:
                     return cell?.ToString() ?? "";
             }
