@@ -167,7 +167,7 @@ namespace Launcher
             }
         }
 
-        static string CellText(Cell cell)
+        public static string CellText(Cell cell)
         {
             switch (cell)
             {

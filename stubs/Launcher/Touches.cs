@@ -4,8 +4,8 @@
 //   toggle NAME        turns the switch NAME
 //   select NAME V      chooses V (text or 0-based number) in a picker or segmented control
 //   date NAME D        sets the date picker NAME to D (yyyy-MM-dd)
-//   row LIST N         taps row N (1-based) of list LIST
-//   action LIST N T    runs the row's context action T (a long press)
+//   row LIST N|TEXT    taps row N (1-based), or the first row showing TEXT, of list LIST
+//   action LIST N T    runs the context action T of row N (a long press); N may be "TEXT"
 //   refresh NAME       pulls the list or pull-to-refresh NAME down
 //   tab TITLE          switches to the tab TITLE
 //   menu               opens or closes the side menu
@@ -15,6 +15,7 @@
 //   cancel             closes the open dialog without an answer
 //   back               the phone's back button
 //   share PATH | share-text T   shares a file or a text into the app from another app
+//   push K=V ...       a notice of the push service arrives for the app (e.g. push studentid=2)
 //   wait MS            lets the phone run for MS milliseconds
 using System;
 using System.Collections.Generic;
@@ -52,10 +53,11 @@ namespace Launcher
                 case "toggle": SetProperty<Switch>(name, s => s.IsToggled = !s.IsToggled); break;
                 case "select": Select(name, value); break;
                 case "date": SetProperty<DatePicker>(name, d => d.Date = DateTime.Parse(value)); break;
-                case "row": Row(name, int.Parse(value), null); break;
+                case "row": Row(name, value, null); break;
                 case "action":
-                    var more = value.Split(new[] { ' ' }, 2);
-                    Row(name, int.Parse(more[0]), more[1]);
+                    var quoted = value.StartsWith("\"");
+                    var end = quoted ? value.IndexOf('"', 1) : value.IndexOf(' ');
+                    Row(name, quoted ? value.Substring(1, end - 1) : value.Substring(0, end), value.Substring(end + 1).Trim());
                     break;
                 case "refresh": Refresh(rest); break;
                 case "tab": Tab(rest); break;
@@ -70,6 +72,9 @@ namespace Launcher
                 case "back": Back(); break;
                 case "share": NewIntent(ShareIntent(rest, null)); break;
                 case "share-text": NewIntent(ShareIntent(null, rest)); break;
+                case "push":
+                    Plugin.PushNotification.PushNotificationManager.Receive(rest.Split(' ').Select(kv => kv.Split('=')).ToDictionary(kv => kv[0], kv => (object)kv[1]));
+                    break;
                 case "wait": Program.Settle(int.Parse(rest)); break;
                 default: throw new ArgumentException("orden desconocida: " + command);
             }
@@ -191,10 +196,12 @@ namespace Launcher
             selected.SetValue(element, int.Parse(value));
         }
 
-        static void Row(string name, int number, string action)
+        static void Row(string name, string which, string action)
         {
             var list = Visible().OfType<ListView>().FirstOrDefault(l => l.StyleId == name) ?? throw new ArgumentException("no hay lista " + name);
-            var row = ScreenPrinter.Rows(list).Where(r => r.Item2 >= 0).ElementAt(number - 1);
+            var rows = ScreenPrinter.Rows(list).Where(r => r.Item2 >= 0);
+            var row = int.TryParse(which, out var number) ? rows.ElementAt(number - 1)
+                : rows.FirstOrDefault(r => ScreenPrinter.CellText(r.Item3).Contains(which)) ?? throw new ArgumentException("ninguna fila muestra " + which);
             if (action == null)
             {
                 if (list.IsGroupingEnabled) list.NotifyRowTapped(row.Item1, row.Item2, row.Item3);

@@ -46,6 +46,54 @@ namespace KidsBookTeacher.Tests
             return Start("Launcher", args, string.Join("\n", touches) + "\n", TimeSpan.FromSeconds(120));
         }
 
+        /// <summary>Starts the app for touches given one at a time (see Session).</summary>
+        public Session Open(string server)
+        {
+            var info = new ProcessStartInfo("dotnet", "\"" + Built("Launcher") + "\" --data \"" + DataDir + "\" --server " + server)
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            return new Session(Process.Start(info));
+        }
+
+        /// <summary>A running app: touches are sent one by one, waiting for what the screen shows.</summary>
+        public class Session : IDisposable
+        {
+            readonly Process process;
+            readonly System.Text.StringBuilder output = new System.Text.StringBuilder();
+
+            public Session(Process process)
+            {
+                this.process = process;
+                process.OutputDataReceived += (s, e) => { lock (output) output.Append(e.Data).Append('\n'); };
+                process.BeginOutputReadLine();
+            }
+
+            public string Output { get { lock (output) return output.ToString(); } }
+
+            /// <summary>Sends a touch and waits until the phone shows the text after it.</summary>
+            public void Send(string touch, string waitFor)
+            {
+                int from = Output.Length;
+                process.StandardInput.WriteLine(touch);
+                var until = DateTime.UtcNow.AddSeconds(60);
+                while (Output.IndexOf(waitFor, from, StringComparison.Ordinal) < 0)
+                {
+                    if (DateTime.UtcNow > until) throw new TimeoutException("the phone did not show «" + waitFor + "»:\n" + Output.Substring(from));
+                    Thread.Sleep(50);
+                }
+            }
+
+            public void Dispose()
+            {
+                process.StandardInput.Close();
+                if (!process.WaitForExit(30000)) process.Kill(true);
+                process.Dispose();
+            }
+        }
+
         public static string Start(string project, string args, string input, TimeSpan timeout)
         {
             var info = new ProcessStartInfo("dotnet", "\"" + Built(project) + "\" " + args)

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Dortatro.Media;
 using Dortatro.Utils;
 using KidsBook.WebAPI;
 using KidsBookTeacher.Database;
@@ -49,6 +50,67 @@ namespace KidsBookTeacher.ViewModels
             UpdateNewMessageMarks();
             student.HasNewMessages = false;
             student.HasNewPrivateMessages = false;
+        }
+
+        /// <summary>
+        /// Sends a text to the current pupil's family, or a copy of another pupil's message; the
+        /// message is stored with the server's ID.
+        /// </summary>
+        public async Task<bool> SendMessage(string text, Message copied)
+        {
+            var student = MasterViewModel.Instance.CurrentStudent;
+            var message = new Message
+            {
+                SchoolID = student.SchoolID,
+                StudentID = student.ID,
+                GroupID = student.GroupID,
+                TeacherID = App.CurrentTeacher.ID,
+                SenderName = App.CurrentTeacher.Name,
+                Sender = AppData.SENDER_TYPE,
+                MessageType = MessageTypeEnum.Direct,
+                Timestamp = DateTime.Now,
+                ContentType = copied?.ContentType ?? MessageContentType.Text,
+                Text = text,
+                MessageToCopyID = copied?.ServerID,
+                PhotoFilename = copied?.PhotoFilename,
+                Readed = true
+            };
+            int id = await Send(message);
+            if (id < 0) return false;
+            message.ID = id;
+            message.ServerID = id;
+            // The row keeps the server's ID (a plain insert would number it anew).
+            DBManager.getDB().Database.InsertOrReplace(message);
+            LoadData();
+            return true;
+        }
+
+        /// <summary>Sends a message to the server; its new ID, or -1 when it was not sent.</summary>
+        public static async Task<int> Send(Message message)
+        {
+            using (var dlg = UserDialogs.Instance.Loading("Enviando"))
+            {
+                if (!WebAPI.CheckConnection(true)) return -1;
+                try
+                {
+                    using (var api = new WebAPI())
+                    {
+                        return await api.getAPI.SendMessage(message);
+                    }
+                }
+                catch (Exception e)
+                {
+                    dlg.Hide();
+                    UserDialogs.Instance.Alert(WebAPI.GetExceptionMessage(e), "", "OK");
+                    return -1;
+                }
+            }
+        }
+
+        /// <summary>Directors delete any message; in premium schools, teachers with the permission delete their own.</summary>
+        public static bool CanDelete(Message message)
+        {
+            return App.CurrentTeacher.IsDirector || (App.CurrentSchool.Edition == EditionsEnum.PREMIUM && App.CurrentTeacher.Permissions.HasFlag(TeacherPermissionsEnum.DeleteMessages) && message.Sender == MessageSenderEnum.Teacher && message.TeacherID == App.CurrentTeacher.ID);
         }
 
         /// <summary>Deletes a message on the server and here, after the person confirms.</summary>
@@ -115,7 +177,7 @@ namespace KidsBookTeacher.ViewModels
                     StreamUtils.SaveByteArrayToFile(message.ThumbFileName, message.Thumb);
                     message.IsThumb = true;
                 }
-                db.Insert(message);
+                db.InsertOrReplace(message);
             }
             UpdateNewMessageMarks();
             if (notify)

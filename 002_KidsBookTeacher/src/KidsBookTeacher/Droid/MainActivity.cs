@@ -53,6 +53,7 @@ namespace KidsBookTeacher.Droid
                 FFImageLoading.Forms.Platform.CachedImageRenderer.Init(true);        
                 Acr.UserDialogs.UserDialogs.Init(this.Application);
                 CrossMedia.Current.Initialize();
+                PushNotificationManager.Initialize(this, new PushNotificationListener(), true);
                 _hasEverInited = true;
             }
             var AccentColor = Xamarin.Forms.Color.Transparent;
