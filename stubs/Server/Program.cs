@@ -3,6 +3,7 @@
 //   [--data seed.json] [--latest-version N] [--min-version N] [--admin-message TEXT]
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -141,6 +142,15 @@ app.MapPost("/api/events", async Task<IResult> (HttpContext context) =>
 
 app.MapPost("/api/menus", async Task<IResult> (HttpContext context) =>
     Answer(store.SetMenu(Me(context), await Body<FoodMenu>(context))));
+
+app.MapPost("/api/teacher/times", (HttpContext context) =>
+{
+    double? coordinate(string name) =>
+        double.TryParse(context.Request.Query[name], NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : null;
+    bool entry = bool.TryParse(context.Request.Query["entry"], out bool e) && e;
+    string refused = store.RegisterTime(Me(context), entry, coordinate("latitude"), coordinate("longitude"));
+    return refused == null ? Answer(true) : Text(refused, 403);
+});
 
 app.MapGet("/api/messages", (HttpContext context) =>
 {

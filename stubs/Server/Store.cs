@@ -13,6 +13,9 @@ namespace Server
     /// <summary>A stored file and the MIME type it is served with.</summary>
     public record StoredFile(byte[] Bytes, string ContentType);
 
+    /// <summary>A teacher's entry or exit as recorded, with the phone's location when sent.</summary>
+    public record TimeRecord(int TeacherID, DateTime Time, bool Entry, double? Latitude, double? Longitude);
+
     public enum DeleteResult
     {
         Deleted,
@@ -27,6 +30,7 @@ namespace Server
         const int Video = 2;
         const int PermissionAccessAllGroups = 1;
         const int PermissionDeleteMessages = 8;
+        const int RegisterWithGeoLocalization = 2;
 
         readonly object _lock = new object();
         long _version;
@@ -47,6 +51,7 @@ namespace Server
         readonly List<Report> _reports;
         readonly List<Message> _messages;
         readonly List<DeletedMessage> _deletedMessages = new List<DeletedMessage>();
+        readonly List<TimeRecord> _timeRecords = new List<TimeRecord>();
 
         readonly Dictionary<int, string> _passwords;
         readonly Dictionary<int, string> _teacherGroups;
@@ -503,6 +508,22 @@ namespace Server
             setVersion(row, NextVersion());
             rows.Add(row);
             return getId(row);
+        }
+
+        // ---- Time register
+
+        /// <summary>Records the entry or exit now; null when stored, else why not (a teacher who registers with location sent none).</summary>
+        public string RegisterTime(Teacher teacher, bool entry, double? latitude, double? longitude)
+        {
+            lock (_lock)
+            {
+                if (teacher.RegisterTimesType == RegisterWithGeoLocalization && (latitude == null || longitude == null))
+                {
+                    return "No se ha podido obtener la ubicación del teléfono";
+                }
+                _timeRecords.Add(new TimeRecord(teacher.ID, DateTime.Now, entry, latitude, longitude));
+                return null;
+            }
         }
 
         // ---- Messages

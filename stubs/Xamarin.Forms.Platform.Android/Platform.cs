@@ -25,7 +25,7 @@ namespace Xamarin.Forms.Platform.Android
             Application = application;
             MessagingCenter.Subscribe<Page, AlertArguments>(context, Page.AlertSignalName, (page, args) =>
             {
-                var dialog = new Phone.Dialog { Kind = args.Cancel == null ? "alert" : "confirm", Title = args.Title, Message = args.Message };
+                var dialog = new Phone.Dialog { Kind = args.Accept == null || args.Cancel == null ? "alert" : "confirm", Title = args.Title, Message = args.Message };
                 if (args.Accept != null) dialog.Options.Add(args.Accept);
                 if (args.Cancel != null) dialog.Options.Add(args.Cancel);
                 dialog.OnPick = i => args.SetResult(args.Accept != null && i == 0);
@@ -63,6 +63,8 @@ namespace Xamarin.Forms.Platform.Android
             _shown = shown;
             foreach (var page in shown.Where(p => !before.Contains(p)))
             {
+                // A page on the screen is on the platform: its waiting alerts and action sheets show.
+                page.IsPlatformEnabled = true;
                 page.SendAppearing();
             }
             foreach (var page in shown)

@@ -65,7 +65,9 @@ namespace KidsBookTeacher
 
         void ClearActivity_Clicked(object sender, EventArgs e)
         {
-            MasterViewModel.Instance.CurrentGroup.Activity = "";
+            // Group raises no change events, so the text is cleared through the editor, whose
+            // two-way binding empties CurrentGroup.Activity.
+            ActivityEditor.Text = "";
             // SaveActivity_Clicked never reads its arguments, so calling it with nulls sends the
             // empty text to the server.
             SaveActivity_Clicked(null, null);

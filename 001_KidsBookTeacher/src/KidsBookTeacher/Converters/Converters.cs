@@ -99,4 +99,15 @@ namespace KidsBook.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
     }
+
+    /// <summary>Name of a food menu type: its index in the school's list.</summary>
+    public class FoodMenuTypeConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return KidsBookTeacher.ViewModels.MasterViewModel.Instance.FoodMenuTypes[(int)value];
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
 }

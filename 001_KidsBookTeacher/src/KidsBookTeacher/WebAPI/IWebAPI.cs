@@ -69,6 +69,10 @@ namespace KidsBook.WebAPI
         [Post("/api/menus")]
         Task<int> SetMenu([Body] FoodMenu menu);
 
+        /// <summary>Records the teacher's entry (or exit) now, with the phone's location when it has one.</summary>
+        [Post("/api/teacher/times")]
+        Task<bool> RegisterTime([Query] bool entry, [Query] double? latitude, [Query] double? longitude);
+
         /// <summary>Messages of the school (or of one pupil) with an ID above since, with their thumbnails.</summary>
         [Get("/api/messages")]
         Task<List<Message>> GetNewMessages([Query] int since, [Query] int? student);
