@@ -1,6 +1,6 @@
 // The phone's screen as text: the page in front (and the side menu when it is open) with its
-// title, tabs, toolbar items, visible labels, entries, buttons, switches, tappable images and list
-// rows, each with its x:Name or text; then the open dialogs.
+// title, tabs, toolbar items, visible labels, entries, buttons, switches, ratings, charts, tappable
+// images and list rows, each with its x:Name or text; then the open dialogs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -114,6 +114,19 @@ namespace Launcher
                     return;
                 case ListView list:
                     PrintList(list, name, sb);
+                    return;
+                case ContentView chart when chart.GetType().GetProperty("Series")?.GetValue(chart) is IEnumerable series:
+                    // A chart's data, each series as its points "x y"; its content (a centre view) follows.
+                    foreach (var s in series)
+                    {
+                        string Point(object item, string path) => item.GetType().GetProperty((string)s.GetType().GetProperty(path).GetValue(s))?.GetValue(item)?.ToString();
+                        var points = (s.GetType().GetProperty("ItemsSource").GetValue(s) as IEnumerable)?.Cast<object>().Select(i => Point(i, "XBindingPath") + " " + Point(i, "YBindingPath"));
+                        sb.Append("chart").Append(name).Append(": ").Append(points == null ? "" : string.Join(" · ", points)).Append('\n');
+                    }
+                    break;
+                case ContentView rating when rating.GetType().GetProperty("Rating") != null:
+                    // The app's rating controls (a row of pies or numbers): the value chosen.
+                    sb.Append("rating").Append(name).Append(": ").Append(rating.GetType().GetProperty("Rating").GetValue(rating)).Append('\n');
                     return;
                 case BoxView box when box.WidthRequest >= 8 && box.HeightRequest >= 8:
                     // A badge (a coloured dot), e.g. new messages.

@@ -2,7 +2,7 @@
 //   tap X              a button, toolbar item or tappable element by x:Name, text or image
 //   type NAME TEXT     writes TEXT in the entry, editor or search bar NAME
 //   toggle NAME        turns the switch NAME
-//   select NAME V      chooses V (text or 0-based number) in a picker or segmented control
+//   select NAME V      chooses V (text or 0-based number) in a picker or segmented control, or the rating V
 //   date NAME D        sets the date picker NAME to D (yyyy-MM-dd)
 //   row LIST N|TEXT    taps row N (1-based), or the first row showing TEXT, of list LIST
 //   action LIST N T    runs the context action T of row N (a long press); N may be "TEXT"
@@ -123,7 +123,12 @@ namespace Launcher
         {
             if (element == null || element is VisualElement visual && !visual.IsVisible) yield break;
             yield return element;
-            if (element is ListView) yield break;
+            if (element is ListView list)
+            {
+                // A list's header (e.g. buttons that set every row) is on the screen; its rows are reached with row.
+                foreach (var e in Walk(list.Header as Element)) yield return e;
+                yield break;
+            }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
             {
                 foreach (var e in Walk(child)) yield return e;
@@ -192,7 +197,7 @@ namespace Launcher
                 picker.SelectedIndex = int.TryParse(value, out var index) ? index : picker.Items.IndexOf(value);
                 return;
             }
-            var selected = element.GetType().GetProperty("SelectedIndex", BindingFlags.Public | BindingFlags.Instance) ?? throw new ArgumentException(name + " no se puede elegir");
+            var selected = element.GetType().GetProperty("SelectedIndex", BindingFlags.Public | BindingFlags.Instance) ?? element.GetType().GetProperty("Rating") ?? throw new ArgumentException(name + " no se puede elegir");
             selected.SetValue(element, int.Parse(value));
         }
 

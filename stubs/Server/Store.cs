@@ -259,7 +259,7 @@ namespace Server
             }
         }
 
-        /// <summary>Stores each report of a pupil of the school (one per pupil and day), then answers the school's reports newer than status.</summary>
+        /// <summary>Stores each report of a pupil of the school (one per pupil and day) with the time it arrived, then answers the school's reports newer than status.</summary>
         public List<Report> SendReports(Teacher teacher, Report[] reports, string status)
         {
             lock (_lock)
@@ -272,6 +272,7 @@ namespace Server
                     }
                     _reports.RemoveAll(x => x.StudentID == report.StudentID && x.Date.Date == report.Date.Date);
                     report.SchoolID = teacher.SchoolID;
+                    report.Time = (int)DateTime.Now.TimeOfDay.TotalMinutes;
                     report.RowVersion = NextVersion();
                     _reports.Add(report);
                 }

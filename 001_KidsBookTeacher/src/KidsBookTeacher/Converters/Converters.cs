@@ -33,7 +33,7 @@ namespace KidsBook.Converters
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
     }
 
-    /// <summary>Minutes since midnight as "HH:mm"; 0, meaning none, gives an empty text.</summary>
+    /// <summary>Minutes since midnight as "HH:mm"; 0, meaning none, gives an empty text. Back, a typed "HH:mm" (else 0).</summary>
     public class MinutesToStringConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
@@ -42,7 +42,16 @@ namespace KidsBook.Converters
             return minutes > 0 ? TimeSpan.FromMinutes(minutes).ToString(@"hh\:mm") : "";
         }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
+            TimeSpan.TryParseExact(value as string ?? "", @"h\:mm", CultureInfo.InvariantCulture, out var time) ? (int)time.TotalMinutes : 0;
+    }
+
+    /// <summary>True when the number is above the parameter (0 when none); back, 1 or 0.</summary>
+    public class IntBooleanConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value is int i && i > System.Convert.ToInt32(parameter ?? 0);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => value is bool b && b ? 1 : 0;
     }
 
     /// <summary>Short month name of an event's date, e.g. "DIC".</summary>

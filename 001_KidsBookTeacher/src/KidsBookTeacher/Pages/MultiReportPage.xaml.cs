@@ -124,6 +124,7 @@ namespace KidsBookTeacher.Pages
             OnPropertyChanged("SleepTimes");
             OnPropertyChanged("SleepTimes1");
             OnPropertyChanged("SleepRow2Visible");
+            OnPropertyChanged("IsAbsentReport");
             OnPropertyChanged("FoodNote_Enabled");
         }
 

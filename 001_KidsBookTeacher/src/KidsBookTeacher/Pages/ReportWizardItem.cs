@@ -2,7 +2,7 @@ using KidsBookTeacher.ViewModels;
 
 namespace KidsBookTeacher.Pages
 {
-    /// <summary>A pupil's row in the meal wizard: its values follow the header buttons.</summary>
+    /// <summary>A pupil's row in the meal wizard: its values follow the header buttons. The roll call uses Value for absent (1).</summary>
     public class ReportWizardItem : BaseViewModel
     {
         int _value;

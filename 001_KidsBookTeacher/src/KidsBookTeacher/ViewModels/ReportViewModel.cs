@@ -492,7 +492,7 @@ namespace KidsBookTeacher.ViewModels
 
         public bool IsReportSent()
         {
-            return DBManager.getDB().Database.ExecuteScalar<int>("SELECT Sent FROM REPORT2 WHERE StudentID = ? AND date = ?", MasterViewModel.Instance.CurrentStudent.ID, DateTime.Today.Ticks) == 4;
+            return DBManager.getDB().Database.ExecuteScalar<int>("SELECT Sent FROM REPORT2 WHERE StudentID = ? AND date = ?", MasterViewModel.Instance.CurrentStudent.ID, DateTime.Today.Ticks) == 1;
         }
 
         /// <summary>
@@ -619,6 +619,17 @@ namespace KidsBookTeacher.ViewModels
             ReportMessage = "";
             Foodmenu = null;
             FoodMenuSelectorIsVisible = false;
+            // Slot 0 of PooValues is the "no value" entry; on past days it is shown blank. It is set
+            // before ReportValues: a picker of PooValues drops its selection when the list changes.
+            if (IsToday)
+            {
+                PooValues[0] = "<Sin Valor>";
+            }
+            else
+            {
+                PooValues[0] = "";
+            }
+
             Report r = GetSavedReport();
 
             // No hay informe. Creamos uno en blanco para la escritora
@@ -720,16 +731,6 @@ namespace KidsBookTeacher.ViewModels
                 ReportValues = a.ToArray();
 
                 IsAbsentReport_Flag = IsAbsentReport;
-            }
-
-            // Slot 0 of PooValues is the "no value" entry; on past days it is shown blank.
-            if (IsToday)
-            {
-                PooValues[0] = "<Sin Valor>";
-            }
-            else
-            {
-                PooValues[0] = "";
             }
 
             OnPropertyChanged("IsEmpty");
