@@ -125,8 +125,13 @@ namespace Launcher
             yield return element;
             if (element is ListView list)
             {
-                // A list's header (e.g. buttons that set every row) is on the screen; its rows are reached with row.
+                // A list's header (e.g. buttons that set every row) is on the screen, and so are the
+                // views inside its rows, for what a row holds that listens for taps itself.
                 foreach (var e in Walk(list.Header as Element)) yield return e;
+                foreach (var row in ScreenPrinter.Rows(list).Select(r => r.Item3).OfType<ViewCell>())
+                {
+                    foreach (var e in Walk(row.View)) yield return e;
+                }
                 yield break;
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())

@@ -7,6 +7,9 @@ namespace Dortatro.Media
         public const int PHOTO_QUALITY = 80;
         public const int AUDIO_LENGTH = 60;
         public const int VIDEO_BITRATE = 1000000;
+        /// <summary>Thumbnails sent with photos and videos.</summary>
+        public const int THUMB_SIZE = 300;
+        public const int THUMB_QUALITY = 60;
 
         /// <summary>Set at sign-in from the school's LongVideo feature.</summary>
         public static bool IsLongVideoEnabled { get; set; }

@@ -1,8 +1,14 @@
+using System.Linq;
+using Dortatro.Media;
+using Dortatro.Utils;
+using KidsBookTeacher.Database;
+using KidsBookTeacher.Helpers;
+using KidsBookTeacher.Model;
 using KidsBookTeacher.ViewModels;
 
 namespace KidsBookTeacher.PictureGallery
 {
-    /// <summary>The photos and videos of the current conversation.</summary>
+    /// <summary>The photos and videos of the current conversation, in pairs for the gallery's rows.</summary>
     class GalleryViewModel : BaseViewModel
     {
         static GalleryViewModel _instance;
@@ -16,7 +22,24 @@ namespace KidsBookTeacher.PictureGallery
             }
         }
 
+        public NotifyList<Photogrouper> Photos { get; } = new NotifyList<Photogrouper>();
+
         /// <summary>The message whose photo the viewer opens.</summary>
         public int SelectedPhotoID { get; set; }
+
+        /// <summary>The pupil's photo and video messages with a picture here, oldest first.</summary>
+        public void LoadData()
+        {
+            var studentID = MasterViewModel.Instance.CurrentStudent.ID;
+            var media = DBManager.getDB().Database.Table<Message>()
+                .Where(x => x.StudentID == studentID && (x.ContentType == MessageContentType.Photo || x.ContentType == MessageContentType.Video))
+                .OrderBy(x => x.Timestamp).ToList().Where(x => x.IsImageVisible).ToList();
+            Photos.Clear();
+            for (int i = 0; i < media.Count; i += 2)
+            {
+                Photos.Add(new Photogrouper { Photo1 = media[i], Photo2 = i + 1 < media.Count ? media[i + 1] : null });
+            }
+            Photos.Notify();
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -8,6 +9,9 @@ using Dortatro.Utils;
 using KidsBook.WebAPI;
 using KidsBookTeacher.Database;
 using KidsBookTeacher.Model;
+using KidsBookTeacher.PictureGallery;
+using Newtonsoft.Json;
+using Refit;
 using Xamarin.Forms;
 
 namespace KidsBookTeacher.ViewModels
@@ -83,6 +87,117 @@ namespace KidsBookTeacher.ViewModels
             DBManager.getDB().Database.InsertOrReplace(message);
             LoadData();
             return true;
+        }
+
+        /// <summary>
+        /// Sends each file to the current pupil's family as a message of that content type: photos
+        /// resized to MediaSettings, photos and videos with their thumbnails. Each sent file is
+        /// kept in the photo folder under the message's ID.
+        /// </summary>
+        public async Task SendFiles(List<string> files, MessageContentType contenttype)
+        {
+            var student = MasterViewModel.Instance.CurrentStudent;
+            var imagetool = App.imagetool;
+            using (var dlg = UserDialogs.Instance.Loading("Enviando"))
+            {
+                if (!WebAPI.CheckConnection(true)) return;
+                try
+                {
+                    foreach (var picked in files)
+                    {
+                        var file = picked;
+                        var thumb = Media.GetNewFilename(".jpg", FolderTypeEnum.TEMP);
+                        if (contenttype == MessageContentType.Photo)
+                        {
+                            file = Media.GetNewFilename(".jpg", FolderTypeEnum.TEMP);
+                            imagetool.ResizeImage(picked, file, MediaSettings.MAX_PHOTO_SIZE, MediaSettings.MAX_PHOTO_SIZE, MediaSettings.PHOTO_QUALITY, false);
+                            imagetool.ResizeImage(file, thumb, MediaSettings.THUMB_SIZE, MediaSettings.THUMB_SIZE, MediaSettings.THUMB_QUALITY, false);
+                        }
+                        else if (contenttype == MessageContentType.Video)
+                        {
+                            await imagetool.SaveVideoThumnail(file, thumb, MediaSettings.THUMB_QUALITY);
+                        }
+                        var message = new Message
+                        {
+                            SchoolID = student.SchoolID,
+                            StudentID = student.ID,
+                            GroupID = student.GroupID,
+                            TeacherID = App.CurrentTeacher.ID,
+                            SenderName = App.CurrentTeacher.Name,
+                            Sender = AppData.SENDER_TYPE,
+                            MessageType = MessageTypeEnum.Direct,
+                            Timestamp = DateTime.Now,
+                            ContentType = contenttype,
+                            Text = contenttype == MessageContentType.Document ? Path.GetFileName(picked) : null,
+                            Thumb = File.Exists(thumb) ? File.ReadAllBytes(thumb) : null,
+                            Readed = true
+                        };
+                        int id;
+                        using (var api = new WebAPI())
+                        using (var stream = File.OpenRead(file))
+                        {
+                            id = await api.getAPI.SendFileMessage(JsonConvert.SerializeObject(message), new StreamPart(stream, Path.GetFileName(file)));
+                        }
+                        if (id < 0) continue;
+                        message.ID = id;
+                        message.ServerID = id;
+                        message.PhotoFilename = Path.Combine(App.PhotoFolderPath, id + DocumentUtils.GetFileExtension(contenttype));
+                        File.Copy(file, message.PhotoFilename, true);
+                        if (message.Thumb != null) StreamUtils.SaveByteArrayToFile(message.ThumbFileName, message.Thumb);
+                        DBManager.getDB().Database.InsertOrReplace(message);
+                    }
+                }
+                catch (Exception e)
+                {
+                    dlg.Hide();
+                    UserDialogs.Instance.Alert(WebAPI.GetExceptionMessage(e), "", "OK");
+                }
+            }
+            LoadData();
+        }
+
+        /// <summary>
+        /// Opens the file of a message: a photo in the viewer, anything else on the phone. A file
+        /// still on the server (only its thumbnail, or nothing, is here) is downloaded first.
+        /// </summary>
+        public async Task OpenMessage(Message message)
+        {
+            if (message.ContentType == MessageContentType.Text || message.ContentType == MessageContentType.URL) return;
+            if (string.IsNullOrEmpty(message.PhotoFilename) || !File.Exists(message.ImageFileName))
+            {
+                using (var dlg = UserDialogs.Instance.Loading("Recibiendo"))
+                {
+                    if (!WebAPI.CheckConnection(true)) return;
+                    try
+                    {
+                        using (var api = new WebAPI())
+                        using (var response = await api.getAPI.GetMessageFile(message.ServerID))
+                        {
+                            if (!response.IsSuccessStatusCode) return;
+                            var filename = Path.Combine(App.PhotoFolderPath, message.ServerID + DocumentUtils.GetFileExtension(message.ContentType));
+                            await StreamUtils.SaveStreamToFile(filename, await response.Content.ReadAsStreamAsync());
+                            message.PhotoFilename = filename;
+                            message.IsThumb = false;
+                            DBManager.getDB().Database.Update(message);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        dlg.Hide();
+                        UserDialogs.Instance.Alert(WebAPI.GetExceptionMessage(e), "", "OK");
+                        return;
+                    }
+                }
+                LoadData();
+            }
+            if (message.ContentType == MessageContentType.Photo)
+            {
+                await ZoomViewerPage.OpenPhoto(message.ImageFileName);
+            }
+            else
+            {
+                App.imagetool.OpenFile(message.ImageFileName);
+            }
         }
 
         /// <summary>Sends a message to the server; its new ID, or -1 when it was not sent.</summary>

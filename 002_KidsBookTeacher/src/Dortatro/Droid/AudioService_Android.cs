@@ -57,6 +57,9 @@ namespace Dortatro.Droid
         public void StopRecording()
         {
             recorder.Stop();
+            // A stop by hand ends the recording as the length limit does; the page hears it after
+            // its own Stop handling, as it hears the recorder's info event.
+            Device.BeginInvokeOnMainThread(() => Recorder_Info(null, null));
         }
 
         /// <summary>

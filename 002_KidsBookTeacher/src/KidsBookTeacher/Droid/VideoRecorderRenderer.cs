@@ -8,6 +8,8 @@ using Xamarin.Forms.Platform.Android;
 using System.IO;
 using Android.Widget;
 
+[assembly: ExportRenderer(typeof(VideoRecorder), typeof(KidsBookTeacher.Droid.VideoRecorderRenderer))]
+
 namespace KidsBookTeacher.Droid {
     /// <summary>
     /// Records camera and microphone to video.mp4 in the temp folder. The element's Recorded event

@@ -7,6 +7,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using SIApp = Syncfusion.SfImageEditor.XForms.SfImageEditor;
 
+[assembly: ExportRenderer(typeof(CustomImageEditor), typeof(KidsBookTeacher.Droid.Renderers.CustomViewEditorRenderer))]
+
 namespace KidsBookTeacher.Droid.Renderers {
     public class CustomViewEditorRenderer : SfImageEditorRenderer {
 		/// <summary>

@@ -2,6 +2,8 @@ using Android.Widget;
 using Dortatro.Controls;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(KidsBookTeacher.Droid.Renderers.CustomViewResourceRenderer))]
+
 namespace KidsBookTeacher.Droid.Renderers {
 	/// <summary>
 	/// Builds sticker views for the image editor, keyed by sticker name.
