@@ -62,23 +62,10 @@ namespace KidsBookTeacher.ViewModels
         /// </summary>
         public async Task<bool> SendMessage(string text, Message copied)
         {
-            var student = MasterViewModel.Instance.CurrentStudent;
-            var message = new Message
-            {
-                SchoolID = student.SchoolID,
-                StudentID = student.ID,
-                GroupID = student.GroupID,
-                TeacherID = App.CurrentTeacher.ID,
-                SenderName = App.CurrentTeacher.Name,
-                Sender = AppData.SENDER_TYPE,
-                MessageType = MessageTypeEnum.Direct,
-                Timestamp = DateTime.Now,
-                ContentType = copied?.ContentType ?? MessageContentType.Text,
-                Text = text,
-                MessageToCopyID = copied?.ServerID,
-                PhotoFilename = copied?.PhotoFilename,
-                Readed = true
-            };
+            var message = NewMessage(copied?.ContentType ?? MessageContentType.Text);
+            message.Text = text;
+            message.MessageToCopyID = copied?.ServerID;
+            message.PhotoFilename = copied?.PhotoFilename;
             int id = await Send(message);
             if (id < 0) return false;
             message.ID = id;
@@ -96,7 +83,6 @@ namespace KidsBookTeacher.ViewModels
         /// </summary>
         public async Task SendFiles(List<string> files, MessageContentType contenttype)
         {
-            var student = MasterViewModel.Instance.CurrentStudent;
             var imagetool = App.imagetool;
             using (var dlg = UserDialogs.Instance.Loading("Enviando"))
             {
@@ -117,21 +103,9 @@ namespace KidsBookTeacher.ViewModels
                         {
                             await imagetool.SaveVideoThumnail(file, thumb, MediaSettings.THUMB_QUALITY);
                         }
-                        var message = new Message
-                        {
-                            SchoolID = student.SchoolID,
-                            StudentID = student.ID,
-                            GroupID = student.GroupID,
-                            TeacherID = App.CurrentTeacher.ID,
-                            SenderName = App.CurrentTeacher.Name,
-                            Sender = AppData.SENDER_TYPE,
-                            MessageType = MessageTypeEnum.Direct,
-                            Timestamp = DateTime.Now,
-                            ContentType = contenttype,
-                            Text = contenttype == MessageContentType.Document ? Path.GetFileName(picked) : null,
-                            Thumb = File.Exists(thumb) ? File.ReadAllBytes(thumb) : null,
-                            Readed = true
-                        };
+                        var message = NewMessage(contenttype);
+                        message.Text = contenttype == MessageContentType.Document ? Path.GetFileName(picked) : null;
+                        message.Thumb = File.Exists(thumb) ? File.ReadAllBytes(thumb) : null;
                         int id;
                         using (var api = new WebAPI())
                         using (var stream = File.OpenRead(file))
@@ -198,6 +172,25 @@ namespace KidsBookTeacher.ViewModels
             {
                 App.imagetool.OpenFile(message.ImageFileName);
             }
+        }
+
+        /// <summary>A message from the teacher to the current pupil's family, written now.</summary>
+        static Message NewMessage(MessageContentType contenttype)
+        {
+            var student = MasterViewModel.Instance.CurrentStudent;
+            return new Message
+            {
+                SchoolID = student.SchoolID,
+                StudentID = student.ID,
+                GroupID = student.GroupID,
+                TeacherID = App.CurrentTeacher.ID,
+                SenderName = App.CurrentTeacher.Name,
+                Sender = AppData.SENDER_TYPE,
+                MessageType = MessageTypeEnum.Direct,
+                Timestamp = DateTime.Now,
+                ContentType = contenttype,
+                Readed = true
+            };
         }
 
         /// <summary>Sends a message to the server; its new ID, or -1 when it was not sent.</summary>
