@@ -100,6 +100,17 @@ namespace Android.App
         public void StartActivityForResult(Intent intent, int requestCode) =>
             PhoneApps.StartForResult(this, intent, requestCode);
 
+        /// <summary>
+        /// Host entry point: whether the installed app's manifest declares this activity for the
+        /// intent (its action, and its type against the filter's mime type, "image/*" style).
+        /// </summary>
+        public bool Handles(Intent intent)
+        {
+            return InstalledApp.Manifest.Filters.Exists(f =>
+                string.Equals(f.Activity, GetType().FullName, StringComparison.OrdinalIgnoreCase) && f.Action == intent.Action &&
+                (f.Mime == null || f.Mime == intent.Type || f.Mime.EndsWith("/*") && intent.Type != null && intent.Type.StartsWith(f.Mime.Substring(0, f.Mime.Length - 1))));
+        }
+
         /// <summary>Host entry point: the OS creates the activity.</summary>
         public void PerformCreate(Bundle savedInstanceState) => OnMainThread(() => OnCreate(savedInstanceState));
 

@@ -69,7 +69,7 @@ namespace Android.Content
         public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraMimeTypes = "android.intent.extra.MIME_TYPES";
         public const string ExtraAllowMultiple = "android.intent.extra.ALLOW_MULTIPLE";
-        internal const string ActionMain = "android.intent.action.MAIN";
+        public const string ActionMain = "android.intent.action.MAIN";
         internal const string ActionDial = "android.intent.action.DIAL";
         internal const string ActionChooser = "android.intent.action.CHOOSER";
         internal const string ExtraIntent = "android.intent.extra.INTENT";
@@ -309,6 +309,8 @@ namespace Android.Content
         public string PackageName { get; private set; }
         public int VersionCode { get; private set; }
         public List<string> Authorities { get; } = new List<string>();
+        /// <summary>Each activity's intent filters: (activity name, action, mime type or null).</summary>
+        public List<(string Activity, string Action, string Mime)> Filters { get; } = new List<(string, string, string)>();
 
         public static InstalledApp Manifest
         {
@@ -333,6 +335,11 @@ namespace Android.Content
                 foreach (var authority in ((string)provider.Attribute(android + "authorities") ?? "").Split(';'))
                     if (authority.Trim().Length > 0)
                         app.Authorities.Add(authority.Trim().Replace("${applicationId}", app.PackageName));
+            foreach (var activity in root.Descendants("activity"))
+                foreach (var filter in activity.Elements("intent-filter"))
+                    foreach (var action in filter.Elements("action"))
+                        foreach (var mime in filter.Elements("data").Select(d => (string)d.Attribute(android + "mimeType")).DefaultIfEmpty(null))
+                            app.Filters.Add(((string)activity.Attribute(android + "name"), (string)action.Attribute(android + "name"), mime));
             return app;
         }
     }

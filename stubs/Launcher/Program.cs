@@ -59,6 +59,11 @@ namespace Launcher
             if (share != null || shareText != null)
             {
                 activity.Intent = Touches.ShareIntent(share, shareText);
+                if (!activity.Handles(activity.Intent))
+                {
+                    Console.Error.WriteLine("La app no acepta lo compartido (" + activity.Intent.Type + ")");
+                    return 2;
+                }
             }
             activity.PerformCreate(null);
             activity.PerformResume();

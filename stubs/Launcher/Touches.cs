@@ -16,6 +16,7 @@
 //   back               the phone's back button
 //   share PATH | share-text T   shares a file or a text into the app from another app
 //   push K=V ...       a notice of the push service arrives for the app (e.g. push studentid=2)
+//   notice K=V ...     the person taps a notice with that data, which opens the app
 //   wait MS            lets the phone run for MS milliseconds
 using System;
 using System.Collections.Generic;
@@ -73,12 +74,15 @@ namespace Launcher
                 case "share": NewIntent(ShareIntent(rest, null)); break;
                 case "share-text": NewIntent(ShareIntent(null, rest)); break;
                 case "push":
-                    Plugin.PushNotification.PushNotificationManager.Receive(rest.Split(' ').Select(kv => kv.Split('=')).ToDictionary(kv => kv[0], kv => (object)kv[1]));
+                    Plugin.PushNotification.PushNotificationManager.Receive(Data(rest));
                     break;
+                case "notice": NewIntent(Plugin.PushNotification.PushNotificationManager.NoticeIntent(Data(rest))); break;
                 case "wait": Program.Settle(int.Parse(rest)); break;
                 default: throw new ArgumentException("orden desconocida: " + command);
             }
         }
+
+        static Dictionary<string, object> Data(string pairs) => pairs.Split(' ').Select(kv => kv.Split('=')).ToDictionary(kv => kv[0], kv => (object)kv[1]);
 
         /// <summary>The intent another app sends when it shares a file or a text with this one.</summary>
         public static Intent ShareIntent(string path, string text)
@@ -87,7 +91,8 @@ namespace Launcher
             if (path != null)
             {
                 var file = Path.GetFullPath(path);
-                intent.SetType(Path.GetExtension(file).ToLowerInvariant() == ".pdf" ? "application/pdf" : "image/*");
+                var types = new Dictionary<string, string> { { ".pdf", "application/pdf" }, { ".jpg", "image/jpeg" }, { ".jpeg", "image/jpeg" }, { ".png", "image/png" } };
+                intent.SetType(types.TryGetValue(Path.GetExtension(file).ToLowerInvariant(), out var type) ? type : "application/octet-stream");
                 intent.PutExtra(Intent.ExtraStream, ContentResolver.Publish(file));
             }
             else
@@ -100,6 +105,12 @@ namespace Launcher
 
         void NewIntent(Intent intent)
         {
+            if (!activity.Handles(intent))
+            {
+                // The phone offers an app only what its manifest declares.
+                Screen.Log("[intent] ninguna actividad de la app acepta " + intent.Action + " " + intent.Type);
+                return;
+            }
             activity.PerformPause();
             activity.PerformNewIntent(intent);
             activity.PerformResume();

@@ -86,7 +86,11 @@ app.MapPost("/api/token", async Task<IResult> (HttpContext context) =>
 app.MapGet("/api/teacher", (HttpContext context) => Answer(Me(context)));
 
 app.MapPost("/api/teacher/status", async Task<IResult> (HttpContext context) =>
-    Answer(store.TeacherStatus(Me(context), await Body<SyncStatus>(context) ?? new SyncStatus())));
+{
+    var status = await Body<SyncStatus>(context) ?? new SyncStatus();
+    Console.WriteLine($"  dispositivo {status.DeviceInfo} (SO {status.OS}), versión {status.AppVersion}");
+    return Answer(store.TeacherStatus(Me(context), status));
+});
 
 app.MapPost("/api/reports/status", async Task<IResult> (HttpContext context) =>
     Answer(store.ReportsStatus(Me(context), await Body<Dictionary<string, string>>(context))));

@@ -11,7 +11,12 @@ namespace KidsBookTeacher.Tests
     {
         readonly Process process;
 
+        readonly System.Text.StringBuilder log = new System.Text.StringBuilder();
+
         public string Url { get; }
+
+        /// <summary>What the server printed: a line per request, and the device of each sync.</summary>
+        public string Log { get { lock (log) return log.ToString(); } }
 
         public School() : this("")
         {
@@ -33,7 +38,7 @@ namespace KidsBookTeacher.Tests
                 RedirectStandardError = true,
                 UseShellExecute = false
             });
-            process.OutputDataReceived += (s, e) => { };
+            process.OutputDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             var until = DateTime.UtcNow.AddSeconds(30);
