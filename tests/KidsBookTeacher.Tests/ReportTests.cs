@@ -220,27 +220,7 @@ namespace KidsBookTeacher.Tests
     /// <summary>The merge of a report received from the server (UpdateReports), in this process on the app's own database.</summary>
     public class ReportMergeTests
     {
-        static readonly SQLiteConnection db = OpenAppDatabase();
-
-        /// <summary>The app opens its database (SQLite_Android) in the phone's folder: HOME/Documents.</summary>
-        static SQLiteConnection OpenAppDatabase()
-        {
-            var home = Environment.GetEnvironmentVariable("HOME");
-            var dir = Path.Combine(Path.GetTempPath(), "kidsbook-merge-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(dir, "Documents"));
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(dir, true);
-            Environment.SetEnvironmentVariable("HOME", dir);
-            try
-            {
-                Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
-                Xamarin.Forms.DependencyService.Register<ISQLite, KidsBookTeacher.Droid.SQLite_Android>();
-                return DBManager.getDB().Database;
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("HOME", home);
-            }
-        }
+        static readonly SQLiteConnection db = AppDatabase.Open();
 
         public ReportMergeTests()
         {
