@@ -80,7 +80,6 @@ namespace Launcher
                     if (input.IsCompleted || MainLoop.HasQuit) return 0;
                     if (MainLoop.RunPending(0))
                     {
-                        Platform.Update();
                         Settle();
                         screen.PrintIfChanged();
                     }

@@ -1,8 +1,8 @@
 using System;
 using System.Globalization;
 using Xamarin.Forms;
-using Dortatro;
 using KidsBookTeacher.Model;
+using KidsBookTeacher.ViewModels;
 
 namespace KidsBook.Converters
 {
@@ -67,22 +67,12 @@ namespace KidsBook.Converters
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
     }
 
-    /// <summary>Background of an event by its type.</summary>
+    /// <summary>Background of an event by its type: the colour of its day in the report's week.</summary>
     public class CalendarColorConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            switch (value is CalendarEventType type ? type : CalendarEventType.Normal)
-            {
-                case CalendarEventType.Closed:
-                    return AppColors.CalendarClosedEventLight;
-                case CalendarEventType.Meeting:
-                    return Color.Orange;
-                case CalendarEventType.Excursion:
-                    return Color.Green;
-                default:
-                    return AppColors.CalendarNormalEventLight;
-            }
+            return ReportViewModel.getDayColor(new CalendarEvent { EventType = value is CalendarEventType type ? type : CalendarEventType.Normal });
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();

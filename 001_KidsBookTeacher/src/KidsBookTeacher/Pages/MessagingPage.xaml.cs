@@ -52,13 +52,18 @@ namespace KidsBookTeacher.Pages
             }
         }
 
-        /// <summary>A quick reply goes to the box, where the teacher may complete it.</summary>
         void OnFastMessagesClicked(object sender, EventArgs e)
         {
+            ShowFastMessages(AppData.FAST_MESSAGES_SINGLE, inputBox);
+        }
+
+        /// <summary>The quick replies: the one picked goes to the box, where the teacher may complete it.</summary>
+        internal static void ShowFastMessages(string[] texts, Editor box)
+        {
             var config = new ActionSheetConfig().SetDestructive("Cancelar").SetTitle("Respuestas rápidas");
-            foreach (var text in AppData.FAST_MESSAGES_SINGLE)
+            foreach (var text in texts)
             {
-                config.Add(text, () => inputBox.Text = text);
+                config.Add(text, () => box.Text = text);
             }
             UserDialogs.Instance.ActionSheet(config);
         }

@@ -115,7 +115,7 @@ namespace KidsBookTeacher.ViewModels
                         if (id < 0) continue;
                         message.ID = id;
                         message.ServerID = id;
-                        message.PhotoFilename = Path.Combine(App.PhotoFolderPath, id + DocumentUtils.GetFileExtension(contenttype));
+                        message.PhotoFilename = FileOf(message);
                         File.Copy(file, message.PhotoFilename, true);
                         if (message.Thumb != null) StreamUtils.SaveByteArrayToFile(message.ThumbFileName, message.Thumb);
                         DBManager.getDB().Database.InsertOrReplace(message);
@@ -148,9 +148,8 @@ namespace KidsBookTeacher.ViewModels
                         using (var response = await api.getAPI.GetMessageFile(message.ServerID))
                         {
                             if (!response.IsSuccessStatusCode) return;
-                            var filename = Path.Combine(App.PhotoFolderPath, message.ServerID + DocumentUtils.GetFileExtension(message.ContentType));
-                            await StreamUtils.SaveStreamToFile(filename, await response.Content.ReadAsStreamAsync());
-                            message.PhotoFilename = filename;
+                            message.PhotoFilename = FileOf(message);
+                            await StreamUtils.SaveStreamToFile(message.PhotoFilename, await response.Content.ReadAsStreamAsync());
                             message.IsThumb = false;
                             DBManager.getDB().Database.Update(message);
                         }
@@ -172,6 +171,12 @@ namespace KidsBookTeacher.ViewModels
             {
                 App.imagetool.OpenFile(message.ImageFileName);
             }
+        }
+
+        /// <summary>Where a message's whole file is kept: the photo folder, under the message's ID.</summary>
+        static string FileOf(Message message)
+        {
+            return Path.Combine(App.PhotoFolderPath, message.ServerID + DocumentUtils.GetFileExtension(message.ContentType));
         }
 
         /// <summary>A message from the teacher to the current pupil's family, written now.</summary>

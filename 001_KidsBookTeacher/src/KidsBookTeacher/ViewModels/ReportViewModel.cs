@@ -444,7 +444,7 @@ namespace KidsBookTeacher.ViewModels
             return d.Date == CurrentDate.Date ? AppColors.Primary : (d.Date == DateTime.Today ? AppColors.CalendarCurrentDay : AppColors.CalendarBackground);
         }
 
-        Color getDayColor(CalendarEvent calendarevent)
+        internal static Color getDayColor(CalendarEvent calendarevent)
         {
             if (calendarevent != null)
             return (calendarevent.EventType == CalendarEventType.Closed ? AppColors.CalendarClosedEventLight :

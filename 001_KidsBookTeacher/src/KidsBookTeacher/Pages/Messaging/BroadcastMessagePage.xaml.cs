@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Acr.UserDialogs;
 using KidsBookTeacher.Model;
 using KidsBookTeacher.ViewModels;
 using Xamarin.Forms;
@@ -32,12 +31,7 @@ namespace KidsBookTeacher.Pages.Messaging
 
         void OnFastMessagesClicked(object sender, EventArgs e)
         {
-            var config = new ActionSheetConfig().SetDestructive("Cancelar").SetTitle("Respuestas rápidas");
-            foreach (var text in AppData.FAST_MESSAGES_BROADCAST)
-            {
-                config.Add(text, () => inputBox.Text = text);
-            }
-            UserDialogs.Instance.ActionSheet(config);
+            MessagingPage.ShowFastMessages(AppData.FAST_MESSAGES_BROADCAST, inputBox);
         }
 
         async void OnSendClicked(object sender, EventArgs e)
