@@ -1,7 +1,7 @@
 // The person's touches, one a line:
 //   tap X              a button, toolbar item or tappable element by x:Name, text or image
-//   type NAME TEXT     writes TEXT in the entry, editor or search bar NAME
-//   toggle NAME        turns the switch NAME
+//   type NAME TEXT     writes TEXT in the entry, editor or search bar NAME, as the keyboard does
+//   toggle NAME [N]    turns the switch NAME, or the switch of row N (1-based) of the list NAME or in NAME
 //   select NAME V      chooses V (text or 0-based number) in a picker or segmented control, or the rating V
 //   date NAME D        sets the date picker NAME to D (yyyy-MM-dd)
 //   row LIST N|TEXT    taps row N (1-based), or the first row showing TEXT, of list LIST
@@ -50,8 +50,8 @@ namespace Launcher
             switch (command)
             {
                 case "tap": Tap(rest); break;
-                case "type": SetProperty<InputView>(name, v => v.Text = value); break;
-                case "toggle": SetProperty<Switch>(name, s => s.IsToggled = !s.IsToggled); break;
+                case "type": SetProperty<InputView>(name, v => ((IElementController)v).SetValueFromRenderer(InputView.TextProperty, value)); break;
+                case "toggle": Toggle(name, value); break;
                 case "select": Select(name, value); break;
                 case "date": SetProperty<DatePicker>(name, d => d.Date = DateTime.Parse(value)); break;
                 case "row": Row(name, value, null); break;
@@ -203,6 +203,19 @@ namespace Launcher
         {
             var element = Visible().OfType<T>().FirstOrDefault(e => e.StyleId == name) ?? throw new ArgumentException("no hay " + typeof(T).Name + " " + name);
             set(element);
+        }
+
+        static void Toggle(string name, string row)
+        {
+            if (row == "")
+            {
+                SetProperty<Switch>(name, s => s.IsToggled = !s.IsToggled);
+                return;
+            }
+            var list = Walk(Visible().FirstOrDefault(e => e.StyleId == name)).OfType<ListView>().FirstOrDefault() ?? throw new ArgumentException("no hay lista " + name);
+            var cell = ScreenPrinter.Rows(list).Where(r => r.Item2 >= 0).ElementAt(int.Parse(row) - 1).Item3 as ViewCell;
+            var toggle = Walk(cell?.View).OfType<Switch>().FirstOrDefault() ?? throw new ArgumentException("la fila " + row + " no tiene interruptor");
+            toggle.IsToggled = !toggle.IsToggled;
         }
 
         static void Select(string name, string value)

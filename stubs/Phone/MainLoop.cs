@@ -71,7 +71,13 @@ namespace Phone
             foreach (var action in due)
             {
                 try { action(); }
-                catch (Exception e) { Screen.Log("[excepción] " + e); }
+                catch (Exception e)
+                {
+                    // An exception nothing catches on the main thread ends the app, as on Android.
+                    Screen.Log("[la app se ha detenido] " + e);
+                    Quit();
+                    break;
+                }
             }
             return due.Count > 0;
         }

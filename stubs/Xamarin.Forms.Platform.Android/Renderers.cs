@@ -138,8 +138,35 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
         {
         }
 
-        protected virtual Task<bool> OnPushAsync(Page view, bool animated) => Task.FromResult(true);
+        /// <summary>The renderer carries out the navigation page's pushes and pops.</summary>
+        protected override void OnElementChanged(ElementChangedEventArgs<NavigationPage> e)
+        {
+            base.OnElementChanged(e);
+            if (e.OldElement is INavigationPageController old)
+            {
+                old.PushRequested -= OnPushRequested;
+                old.PopRequested -= OnPopRequested;
+            }
+            if (e.NewElement is INavigationPageController page)
+            {
+                page.PushRequested += OnPushRequested;
+                page.PopRequested += OnPopRequested;
+            }
+        }
 
-        protected virtual Task<bool> OnPopViewAsync(Page page, bool animated) => Task.FromResult(true);
+        void OnPushRequested(object sender, Xamarin.Forms.Internals.NavigationRequestedEventArgs e) => e.Task = OnPushAsync(e.Page, e.Animated);
+
+        void OnPopRequested(object sender, Xamarin.Forms.Internals.NavigationRequestedEventArgs e) => e.Task = OnPopViewAsync(e.Page, e.Animated);
+
+        protected virtual Task<bool> OnPushAsync(Page view, bool animated) => Transition("entra", view, animated);
+
+        protected virtual Task<bool> OnPopViewAsync(Page page, bool animated) => Transition("sale", page, animated);
+
+        /// <summary>Nothing is drawn; the screen log tells how the page came or went.</summary>
+        static Task<bool> Transition(string way, Page page, bool animated)
+        {
+            Phone.Screen.Log("[transición] " + way + " " + page.GetType().Name + (animated ? ", animada" : ", sin animación"));
+            return Task.FromResult(true);
+        }
     }
 }

@@ -80,6 +80,37 @@ namespace KidsBookTeacher.Tests
         }
     }
 
+    public class RendererTests
+    {
+        /// <summary>The app's activity showing a page of its own.</summary>
+        class Screen : KidsBookTeacher.Droid.MainActivity
+        {
+            public Screen(Xamarin.Forms.Page page)
+            {
+                Xamarin.Forms.Forms.Init(this, null);
+                LoadApplication(new Xamarin.Forms.Application { MainPage = page });
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task EditorsWebViewsAndNavigationGetTheHeadsRenderers()
+        {
+            var editor = new Xamarin.Forms.Editor();
+            var web = new Xamarin.Forms.WebView();
+            var navigation = new Xamarin.Forms.NavigationPage(new Xamarin.Forms.ContentPage { Content = new Xamarin.Forms.StackLayout { Children = { editor, web } } });
+            var log = new System.Collections.Generic.List<string>();
+            global::Phone.Screen.Output = log.Add;
+            new Screen(navigation);
+            await navigation.PushAsync(new Xamarin.Forms.ContentPage(), true);
+            await navigation.PopAsync(true);
+
+            Assert.Equal(Android.Views.InputMethods.ImeAction.Done, ((Xamarin.Forms.Platform.Android.EditorRenderer)editor.GetValue(Xamarin.Forms.Platform.Android.Platform.RendererProperty)).Control.ImeOptions);
+            var settings = ((Xamarin.Forms.Platform.Android.WebViewRenderer)web.GetValue(Xamarin.Forms.Platform.Android.Platform.RendererProperty)).Control.Settings;
+            Assert.True(settings.BuiltInZoomControls && !settings.DisplayZoomControls);
+            Assert.Equal(new[] { "[transición] entra ContentPage, sin animación", "[transición] sale ContentPage, sin animación" }, log);
+        }
+    }
+
     public class ImageResizerTests : System.IDisposable
     {
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "kidsbook-resize-" + System.Guid.NewGuid().ToString("N"))).FullName;

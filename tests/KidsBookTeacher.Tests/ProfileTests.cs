@@ -100,10 +100,11 @@ namespace KidsBookTeacher.Tests
             using (var phone = new Phone())
             using (var other = new Phone())
             {
-                var output = phone.Run(school.Url, Profile(2, "type TeacherNotes Come sin gluten", "type Comments La recoge su padre", "tap Guardar", "back"));
+                var output = phone.Run(school.Url, Profile(2, "type TeacherNotes Come sin gluten", "type Comments La recoge su padre", "tap Guardar", "back", "row lstLiew Daniela", "tab Perfil"));
                 var after = other.Run(school.Url, Profile(2));
 
                 Assert.Contains("Mateo Sánchez López · Come sin gluten", output);
+                Assert.Contains("editor TeacherNotes: «Biberón de 210 ml a las 11:00»", output.Substring(output.LastIndexOf("> tab Perfil")));
                 Assert.Contains("editor TeacherNotes: «Come sin gluten»\nlabel: Comentarios\neditor Comments: «La recoge su padre»", after);
             }
         }

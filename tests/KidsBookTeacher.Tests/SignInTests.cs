@@ -48,10 +48,11 @@ namespace KidsBookTeacher.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Run(school.Url, "type UserEntry luis.olivo", "type PasswordEntry luis123", "tap Acceder", "pick 1");
+                var output = phone.Run(school.Url, "type UserEntry luis.olivo", "type PasswordEntry luis123", "tap Acceder", "pick 1", "pick 1", "tap Acceder");
 
-                Assert.Contains("El centro no tiene aulas o todas las aulas están inactivas", output);
+                Assert.Contains("El centro no tiene aulas o todas las aulas están inactivas", output.Substring(output.LastIndexOf("> tap Acceder")));
                 Assert.DoesNotContain("OnBoardingPage", output);
+                Assert.DoesNotContain("[la app se ha detenido]", output);
             }
         }
 

@@ -256,10 +256,10 @@ namespace KidsBookTeacher.Pages
                                         bool HasGroups = DBManager.getDB().Database.Table<Group>().
                                             Where(i => i.SchoolID == App.CurrentTeacher.SchoolID && !i.Frozen).Any();
                                         MasterViewModel master = MasterViewModel.Instance;
-                                        GroupViewModel vm = GroupViewModel.Instance;
 
                                         if (HasGroups)
                                         {
+                                            GroupViewModel vm = GroupViewModel.Instance;
                                             // The pupil list binds to the current group, which
                                             // exists only when the school has an active group.
                                             GroupPage.Instance().BindingContext = vm;

@@ -4,6 +4,8 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(KidsBookTeacher.Droid.ZoomableWebViewRenderer))]
+
 namespace KidsBookTeacher.Droid {
 	class ZoomableWebViewRenderer : Xamarin.Forms.Platform.Android.WebViewRenderer {
 		public ZoomableWebViewRenderer(Context context) : base(context) {

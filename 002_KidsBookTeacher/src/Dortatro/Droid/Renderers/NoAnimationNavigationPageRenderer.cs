@@ -4,6 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
 
+[assembly: ExportRenderer(typeof(NavigationPage), typeof(Dortatro.Droid.Renderers.NoAnimationNavigationPageRenderer))]
+
 namespace Dortatro.Droid.Renderers
 {
     /// <summary>

@@ -7,6 +7,8 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Editor), typeof(KidsBookTeacher.Droid.Renderers.KeyUpFixEditorRenderer))]
+
 namespace KidsBookTeacher.Droid.Renderers {
 	class KeyUpFixEditorRenderer : EditorRenderer {
 		public KeyUpFixEditorRenderer(Android.Content.Context context) : base(context) {
