@@ -293,7 +293,7 @@ namespace KidsBookTeacher.Tests
         }
 
         /// <summary>A call to the school's server as another teacher of the school (the director's device).</summary>
-        static string Api(School school, string method, string path, string body)
+        internal static string Api(School school, string method, string path, string body)
         {
             using (var http = new HttpClient { BaseAddress = new Uri(school.Url) })
             {

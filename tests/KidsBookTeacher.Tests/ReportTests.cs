@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Dortatro.Utils;
 using KidsBookTeacher.Database;
 using KidsBookTeacher.Model;
@@ -26,6 +27,10 @@ namespace KidsBookTeacher.Tests
             return output.Substring(from, output.IndexOf("> " + next, from) - from);
         }
 
+        /// <summary>The items (Values) of the pupil's report of today on the school's server.</summary>
+        static string OnServer(School school, int pupil) => (string)JsonNode.Parse(MainScreenTests.Api(school, "POST", "/api/reports/status", "{}"))["R"].AsArray()
+            .Last(r => (int)r["S"] == pupil && ((string)r["D"]).StartsWith(DateTime.Today.ToString("yyyy-MM-dd")))["V"];
+
         [Fact]
         public void PupilsReportIsSavedOnMovingOnAndPastDaysShowReadOnly()
         {
@@ -46,6 +51,7 @@ namespace KidsBookTeacher.Tests
                 Assert.Contains("picker Attitude: Bien", today);
                 Assert.Contains("switch Alert2: sí", today);
                 Assert.Contains("«Ha dormido bien»", today);
+                Assert.DoesNotContain("Milk1", today);
                 Assert.Contains("label SentTime: Informe enviado a las 10:00\nlabel: Ausente\nswitch Absent: sí", After(output, "tap PreviousReport"));
                 var past = After(output, "text ");
                 Assert.Contains("label SentTime: Informe enviado a las 16:00", past);
@@ -84,9 +90,40 @@ namespace KidsBookTeacher.Tests
                 Assert.Contains("picker Bottle1: 0 ml", bottles);
                 Assert.Contains("picker Bottle7: 0 ml", bottles);
                 Assert.DoesNotContain("rating FirstDish", bottles);
+                Assert.DoesNotContain("Diaper1", bottles);
                 Assert.Contains("button Sleep1End: Fin", bottles);
                 Assert.Contains("label: 1. Duración\nentry Sleep1Duration: «01:30»", durations);
                 Assert.DoesNotContain("Sleep1End", durations);
+            }
+        }
+
+        [Fact]
+        public void MilkDiapersSleepOutdoorLitterAndTheSecondCounterReachTheServer()
+        {
+            using (var school = new School())
+            using (var phone = new Phone())
+            {
+                phone.Run(school.Url, Ana("type sbar Mateo", "row lstLiew 1", "tab Informe", "select Milk1 3", "toggle Diaper1", "toggle Sleep", "toggle Outdoor",
+                    "select Deposition6 2", "toggle Litter", "tap Enviar"));
+
+                var values = OnServer(school, 2);
+                Assert.Equal("301011", values.Substring((int)ReportItemType.Milk1, 6));
+                Assert.Equal("201", values.Substring((int)ReportItemType.Deposition6, 3));
+            }
+        }
+
+        [Fact]
+        public void TheDatePromptSavesTodaysChangesBeforeMoving()
+        {
+            using (var school = new School())
+            using (var phone = new Phone())
+            {
+                var output = phone.Run(school.Url, Ana("row lstLiew 1", "tab Informe", "select SecondDish 4", "type inputBox Ha comido todo",
+                    "tap ReportDate", "text " + DateTime.Today.AddDays(-2).ToString("yyyy-MM-dd"), "tap ReportDate", "cancel"));
+
+                var today = After(output, "cancel");
+                Assert.Contains("rating SecondDish: 4", today);
+                Assert.Contains("«Ha comido todo»", today);
             }
         }
 
@@ -134,18 +171,22 @@ namespace KidsBookTeacher.Tests
             using (var phone = new Phone())
             {
                 var output = phone.Run(school.Url, Ana("row lstLiew 1", "tab Informe", "select FirstDish 4", "back",
-                    "tap ic_check", "tap ic_mode_edit.png", "select FirstDish 2", "select Activity Cuentos", "type Sleep1Start 12:30", "type inputBox De excursión", "tap Guardar",
+                    "tap ic_check", "tap ic_mode_edit.png", "select Milk1 3", "toggle Diaper1", "select Activity Cuentos", "type Sleep1Start 12:30", "type inputBox De excursión", "tap Guardar",
                     "type sbar Lucía", "row lstLiew 1", "tab Informe", "back", "type sbar Mateo", "row lstLiew 1", "tab Informe"));
 
                 var lucia = Between(output, "type sbar Lucía", "type sbar Mateo");
                 var mateo = After(output, "type sbar Mateo");
                 Assert.Contains("rating FirstDish: 4", lucia);
-                Assert.Contains("rating FirstDish: 2", mateo);
+                Assert.Contains("rating Milk1: 3", mateo);
+                var multi = Between(output, "tap ic_mode_edit.png", "select Milk1");
+                Assert.DoesNotContain("FirstDish", multi);
+                Assert.DoesNotContain("Attitude", multi);
                 foreach (var report in new[] { lucia, mateo })
                 {
                     Assert.Contains("picker Activity: Cuentos", report);
                     Assert.Contains("label: Siesta\nlabel: 12:30", report);
                     Assert.Contains("«De excursión»", report);
+                    Assert.Contains("switch Diaper1: sí", report);
                 }
             }
         }

@@ -55,6 +55,7 @@ namespace KidsBookTeacher
                 OkText = "Aceptar",
                 IsCancellable=true
             });
+            ((ReportViewModel)BindingContext).SaveData();
 
             // The cancel button is labelled "Hoy", so any result that is not Ok, including a
             // dismissed dialog, sets the date to today instead of keeping the current one.

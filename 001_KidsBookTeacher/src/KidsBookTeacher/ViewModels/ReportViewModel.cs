@@ -167,6 +167,7 @@ namespace KidsBookTeacher.ViewModels
         public bool MainFood_Bottle { get; protected set; }
         public bool MainFood_Rating { get; protected set; }
         public bool MainFood_Text { get; protected set; }
+        public bool ShowMilk { get; protected set; }
 
 
         public String Breakfast { get; set; }
@@ -708,6 +709,7 @@ namespace KidsBookTeacher.ViewModels
                 MainFood_Bottle = MasterViewModel.Instance.CurrentStudent.FoodType == FoodTypeEnum.Bottle;
                 MainFood_Rating = !MainFood_Bottle && IsToday;
                 MainFood_Text = !MainFood_Bottle && !IsToday;
+                ShowMilk = MasterViewModel.Instance.CurrentStudent.FoodType == FoodTypeEnum.SolidFood;
 
                 // Breakfast text is shown for non-bottle students today, or on past days when some
                 // was recorded. Today it is hidden when the day's menu already gives a breakfast.
@@ -753,6 +755,7 @@ namespace KidsBookTeacher.ViewModels
             OnPropertyChanged("MainFood_Bottle");
             OnPropertyChanged("MainFood_Rating");
             OnPropertyChanged("MainFood_Text");
+            OnPropertyChanged("ShowMilk");
             OnPropertyChanged("ShowBreakFast");
             OnPropertyChanged("AllBottle");
             OnPropertyChanged("ReportTime");
