@@ -143,10 +143,12 @@ namespace KidsBookTeacher.Tests
                 var photo = Photo(phone, "p.jpg", 400, 300);
                 phone.Run(school.Url, InConversation("Mateo", "tap Adjuntar", "pick 1", "file " + photo, "tap Enviar", "tap Adjuntar", "pick 3", "tap Grabar", "file " + Clip, "tap Parar", "tap Enviar"));
                 var sentPhoto = Sent(phone, ".jpg");
+                var videoThumb = Sent(phone, ".mp4").Replace("sdcard/kidfyteacher2/photos", "Documents/thumbs").Replace(".mp4", ".jpg");
 
-                var output = phone.Run(school.Url, "row lstLiew Mateo", "tab Mensajes", "tap Galería", "tap " + sentPhoto, "back", "tap " + Sent(phone, ".mp4").Replace("sdcard/kidfyteacher2/photos", "Documents/thumbs").Replace(".mp4", ".jpg"));
+                var output = phone.Run(school.Url, "row lstLiew Mateo", "tab Mensajes", "tap Adjuntar", "pick 1", "file " + photo, "tap Enviar", "tap Galería", "tap " + sentPhoto, "back", "tap " + videoThumb);
 
                 Assert.Contains("/thumbs/3.jpg (tocar) · image Image2: " + sentPhoto, output);
+                Assert.Contains(videoThumb + " (tocar) · image Image2:  (tocar)", output);
                 Assert.Contains("== ZoomViewerPage", output);
                 Assert.Contains("(video/*) ", output);
             }
@@ -178,8 +180,10 @@ namespace KidsBookTeacher.Tests
 
                 phone.Run(fresh.Url, InConversation("Lucía", "tap Adjuntar", "pick 1", "file " + photo, "tap Enviar", "action lstLiew 3 Copiar", "back", "row lstLiew Daniela", "tab Mensajes", "tap Adjuntar", "pick 6"));
                 var received = other.Run(fresh.Url, InConversation("Daniela"));
+                phone.Run(fresh.Url, "row lstLiew Daniela", "tab Mensajes", "action lstLiew 1 Borrar", "pick 1");
 
                 Assert.Contains("/thumbs/", received.Substring(received.IndexOf("== MessagingPage")));
+                Assert.Single(Directory.GetFiles(Path.Combine(phone.DataDir, "sdcard", "kidfyteacher2", "photos"), "*.jpg"));
             }
         }
     }

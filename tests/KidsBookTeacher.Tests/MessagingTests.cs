@@ -90,8 +90,11 @@ namespace KidsBookTeacher.Tests
                 using (var http = new HttpClient())
                 {
                     http.PostAsync(school.Url + "/family/messages", new StringContent("{\"S\":3,\"C\":\"¿Ha dormido la siesta?\"}", Encoding.UTF8, "application/json")).Wait();
+                    http.PostAsync(school.Url + "/family/messages", new StringContent("{\"S\":1,\"C\":\"¿Ha comido?\"}", Encoding.UTF8, "application/json")).Wait();
                 }
 
+                // The newer message's notice comes first; the older one still comes with its own.
+                app.Send("push studentid=1", "> push studentid=1");
                 app.Send("push studentid=3", "Daniela Romero Díaz · Biberón de 210 ml a las 11:00 · ●");
                 app.Send("row lstLiew Daniela", "¿Ha dormido la siesta?");
             }

@@ -143,6 +143,7 @@ namespace KidsBookTeacher.Tests
 
                 Assert.Contains("¿ Desea sincronizar el profesor / ana.robles?", output);
                 Assert.Contains("[pestañas] Aula Girasoles: *Alumnos | Aula", output);
+                Assert.Contains("1) Valeria Moreno Rubio · ●", output);
             }
         }
 

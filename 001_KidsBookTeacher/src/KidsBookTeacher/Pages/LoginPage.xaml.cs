@@ -546,7 +546,7 @@ namespace KidsBookTeacher.Pages
 
                     ReportViewModel.UpdateStudentsStatus();
 
-                    await MessagingViewModel.DownloadNewMessages(api, null,false);
+                    await MessagingViewModel.DownloadNewMessages(api, null,true);
 
 
                     // A recommended update is offered once per server AppVersion. The version is

@@ -35,9 +35,10 @@ namespace KidsBookTeacher.PictureGallery
                 .Where(x => x.StudentID == studentID && (x.ContentType == MessageContentType.Photo || x.ContentType == MessageContentType.Video))
                 .OrderBy(x => x.Timestamp).ToList().Where(x => x.IsImageVisible).ToList();
             Photos.Clear();
-            for (int i = 0; i < media.Count; i += 2)
+            // A row holds one kind, as GalleryViewCell shows it: an item pairs only with a next one of its kind.
+            for (int i = 0; i < media.Count; i++)
             {
-                Photos.Add(new Photogrouper { Photo1 = media[i], Photo2 = i + 1 < media.Count ? media[i + 1] : null });
+                Photos.Add(new Photogrouper { Photo1 = media[i], Photo2 = i + 1 < media.Count && media[i + 1].ContentType == media[i].ContentType ? media[++i] : null });
             }
             Photos.Notify();
         }

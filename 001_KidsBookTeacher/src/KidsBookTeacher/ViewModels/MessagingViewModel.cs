@@ -65,11 +65,12 @@ namespace KidsBookTeacher.ViewModels
             var message = NewMessage(copied?.ContentType ?? MessageContentType.Text);
             message.Text = text;
             message.MessageToCopyID = copied?.ServerID;
-            message.PhotoFilename = copied?.PhotoFilename;
             int id = await Send(message);
             if (id < 0) return false;
             message.ID = id;
             message.ServerID = id;
+            // The copy keeps a file of its own, so deleting one message leaves the other's photo.
+            if (!string.IsNullOrEmpty(copied?.PhotoFilename)) File.Copy(copied.PhotoFilename, message.PhotoFilename = FileOf(message), true);
             // The row keeps the server's ID (a plain insert would number it anew).
             DBManager.getDB().Database.InsertOrReplace(message);
             LoadData();
@@ -278,7 +279,8 @@ namespace KidsBookTeacher.ViewModels
         {
             var db = DBManager.getDB().Database;
             int schoolID = App.CurrentTeacher.SchoolID;
-            int since = db.ExecuteScalar<int>("SELECT COALESCE(MAX(_id),0) FROM Messages2 WHERE SchoolID = ? AND Sender <> ?", schoolID, (int)MessageSenderEnum.Teacher);
+            // A pupil's download starts after that pupil's newest message, so a pupil whose notice comes later misses none.
+            int since = db.ExecuteScalar<int>("SELECT COALESCE(MAX(_id),0) FROM Messages2 WHERE SchoolID = ? AND Sender <> ? AND (? IS NULL OR StudentID = ?)", schoolID, (int)MessageSenderEnum.Teacher, student?.ID, student?.ID);
             var messages = await api.getAPI.GetNewMessages(since, student?.ID).ConfigureAwait(false);
             if (messages == null) return;
             foreach (var message in messages)
