@@ -72,9 +72,9 @@ namespace KidsBookTeacher.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Run(school.Url, SignedIn("tap ic_check", "tap ic_record_voice.png", "back", "tap Desmarcar todos", "tap ic_record_voice.png"));
+                var output = phone.Run(school.Url, SignedIn("tap ic_check", "toggle GroupListView 1", "tap ic_record_voice.png", "back", "tap Desmarcar todos", "toggle GroupListView 2", "tap ic_record_voice.png"));
 
-                Assert.Contains("label Recipients: Para los 3 alumnos seleccionados", output);
+                Assert.Contains("label Recipients: Para los 2 alumnos seleccionados", output);
                 Assert.Contains("[alert] Para una difusión debe seleccionar al menos dos estudiantes", output);
             }
         }
