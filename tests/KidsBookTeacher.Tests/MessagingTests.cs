@@ -86,7 +86,7 @@ namespace KidsBookTeacher.Tests
             using (var app = phone.Open(school.Url))
             {
                 foreach (var touch in SignedIn()) app.Send(touch, "> " + touch);
-                app.Send("wait 100", "Daniela Romero Díaz · Biberón de 210 ml a las 11:00\n");
+                app.Shows("Daniela Romero Díaz · Biberón de 210 ml a las 11:00\n");
                 using (var http = new HttpClient())
                 {
                     http.PostAsync(school.Url + "/family/messages", new StringContent("{\"S\":3,\"C\":\"¿Ha dormido la siesta?\"}", Encoding.UTF8, "application/json")).Wait();

@@ -78,6 +78,12 @@ namespace KidsBookTeacher.Tests
             {
                 int from = Output.Length;
                 process.StandardInput.WriteLine(touch);
+                Shows(waitFor, from);
+            }
+
+            /// <summary>Waits until the phone has shown the text, since output position <paramref name="from"/>.</summary>
+            public void Shows(string waitFor, int from = 0)
+            {
                 var until = DateTime.UtcNow.AddSeconds(60);
                 while (Output.IndexOf(waitFor, from, StringComparison.Ordinal) < 0)
                 {
