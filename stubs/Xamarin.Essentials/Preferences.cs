@@ -19,10 +19,14 @@ namespace Xamarin.Essentials
 
         public static bool Get(string key, bool defaultValue) => Read(key, defaultValue);
 
+        public static int Get(string key, int defaultValue) => Read(key, defaultValue);
+
         /// <summary>A null value removes the key, as on the phone.</summary>
         public static void Set(string key, string value) => Write(key, value == null ? null : new JValue(value));
 
         public static void Set(string key, bool value) => Write(key, new JValue(value));
+
+        public static void Set(string key, int value) => Write(key, new JValue(value));
 
         static T Read<T>(string key, T defaultValue)
         {

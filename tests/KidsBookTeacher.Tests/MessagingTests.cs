@@ -83,20 +83,27 @@ namespace KidsBookTeacher.Tests
         public void PushNoticeDownloadsTheNewMessage()
         {
             using (var phone = new Phone())
-            using (var app = phone.Open(school.Url))
             {
-                foreach (var touch in SignedIn()) app.Send(touch, "> " + touch);
-                app.Shows("Daniela Romero Díaz · Biberón de 210 ml a las 11:00\n");
-                using (var http = new HttpClient())
+                using (var app = phone.Open(school.Url))
                 {
-                    http.PostAsync(school.Url + "/family/messages", new StringContent("{\"S\":3,\"C\":\"¿Ha dormido la siesta?\"}", Encoding.UTF8, "application/json")).Wait();
-                    http.PostAsync(school.Url + "/family/messages", new StringContent("{\"S\":1,\"C\":\"¿Ha comido?\"}", Encoding.UTF8, "application/json")).Wait();
+                    foreach (var touch in SignedIn()) app.Send(touch, "> " + touch);
+                    app.Shows("Daniela Romero Díaz · Biberón de 210 ml a las 11:00\n");
+                    using (var http = new HttpClient())
+                    {
+                        foreach (var message in new[] { "{\"S\":5,\"C\":\"Hugo trae el chubasquero\"}", "{\"S\":3,\"C\":\"¿Ha dormido la siesta?\"}", "{\"S\":1,\"C\":\"¿Ha comido?\"}" })
+                        {
+                            http.PostAsync(school.Url + "/family/messages", new StringContent(message, Encoding.UTF8, "application/json")).Wait();
+                        }
+                    }
+
+                    // The newer message's notice comes first; the older one still comes with its own.
+                    app.Send("push studentid=1", "> push studentid=1");
+                    app.Send("push studentid=3", "Daniela Romero Díaz · Biberón de 210 ml a las 11:00 · ●");
+                    app.Send("row lstLiew Daniela", "¿Ha dormido la siesta?");
                 }
 
-                // The newer message's notice comes first; the older one still comes with its own.
-                app.Send("push studentid=1", "> push studentid=1");
-                app.Send("push studentid=3", "Daniela Romero Díaz · Biberón de 210 ml a las 11:00 · ●");
-                app.Send("row lstLiew Daniela", "¿Ha dormido la siesta?");
+                // Hugo's notice never came: his message comes with the next start's sync.
+                Assert.Contains("Hugo Torres Molina · ●", phone.Run(school.Url, "menu", "row ListViewMenu Aula"));
             }
         }
 

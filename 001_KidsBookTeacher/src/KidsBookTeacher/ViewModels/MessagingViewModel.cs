@@ -279,8 +279,11 @@ namespace KidsBookTeacher.ViewModels
         {
             var db = DBManager.getDB().Database;
             int schoolID = App.CurrentTeacher.SchoolID;
-            // A pupil's download starts after that pupil's newest message, so a pupil whose notice comes later misses none.
+            // A pupil's download starts after that pupil's newest message, so a pupil whose notice comes later misses none;
+            // the school-wide one no later than the newest that the last school-wide one brought, as a notice brings one pupil's alone.
+            string sinceKey = "MessagesSince" + schoolID;
             int since = db.ExecuteScalar<int>("SELECT COALESCE(MAX(_id),0) FROM Messages2 WHERE SchoolID = ? AND Sender <> ? AND (? IS NULL OR StudentID = ?)", schoolID, (int)MessageSenderEnum.Teacher, student?.ID, student?.ID);
+            if (student == null) since = Math.Min(since, Xamarin.Essentials.Preferences.Get(sinceKey, 0));
             var messages = await api.getAPI.GetNewMessages(since, student?.ID).ConfigureAwait(false);
             if (messages == null) return;
             foreach (var message in messages)
@@ -294,6 +297,7 @@ namespace KidsBookTeacher.ViewModels
                 }
                 db.InsertOrReplace(message);
             }
+            if (student == null && messages.Count > 0) Xamarin.Essentials.Preferences.Set(sinceKey, messages.Max(x => x.ID));
             UpdateNewMessageMarks();
             if (notify)
             {
