@@ -47,7 +47,7 @@ namespace KidsBookTeacher.Tests
 
                 Assert.Contains("area Aula Azul (tocar)", output);
                 Assert.Contains("[alert] Trataremos la adaptación y el horario de la siesta", output);
-                Assert.Contains("[navegador] tel:968123456", output);
+                Assert.Contains("[intent] android.intent.action.DIAL tel:968123456", output);
                 Assert.Contains("[actionsheet] Tipo evento", output);
                 Assert.DoesNotContain("FESTIVO", output);
             }
@@ -64,6 +64,36 @@ namespace KidsBookTeacher.Tests
                 Assert.Contains("Excursión al zoo · Granja El Molino  {Editar, Eliminar}", output);
                 Assert.Contains("¿Está seguro que quiere eliminar el evento?", output);
                 Assert.Contains("No hay eventos", LastScreen(output));
+            }
+        }
+
+        [Fact]
+        public void EventAndMenuStayAsShownWhenTheirDeletionFails()
+        {
+            using (var line = new Line(school.Url))
+            using (var phone = new Phone())
+            {
+                phone.Run(line.Url, Phone.FirstSignIn("ana.pinos", "ana123"));
+                using (var app = phone.Open(line.Url))
+                {
+                    app.Send("menu", "== ContentPage: Menú ==");
+                    app.Send("row ListViewMenu 6", "Fiesta local");
+                    line.Cut(true);
+                    app.Send("action lstLiew \"Fiesta local\" Eliminar", "¿Está seguro que quiere eliminar el evento?");
+                    app.Send("pick 1", "[alert]");
+                    app.Send("pick 1", "> pick 1");
+                    app.Send("action lstLiew \"Fiesta local\" Editar", "entry inputBox: «Fiesta local»");
+                    app.Send("back", "== HomePage");
+                    app.Send("menu", "== ContentPage: Menú ==");
+                    app.Send("row ListViewMenu 7", "Macarrones con tomate");
+                    app.Send("row lstLiew Macarrones con tomate", "== MenuEditorPage");
+                    app.Send("tap Eliminar", "¿ Está seguro que quiere eliminar este menú ?");
+                    app.Send("pick 1", "[alert]");
+                    app.Send("pick 1", "> pick 1");
+                    line.Cut(false);
+                    app.Send("tap Guardar", "== FoodCalendarPage");
+                    app.Shows("Macarrones con tomate · Albóndigas en salsa", app.Output.LastIndexOf("== FoodCalendarPage"));
+                }
             }
         }
 

@@ -111,8 +111,10 @@ namespace KidsBookTeacher.Tests
         {
             using (var phone = new Phone())
             {
-                var output = phone.Run(school.Url, InConversation("Lucía", "tap Adjuntar", "pick 4", "tap Grabar", "file " + Clip, "tap Parar", "tap Reproducir", "wait 6500", "tap Enviar"));
+                var output = phone.Run(school.Url, InConversation("Lucía", "tap Adjuntar", "pick 4", "tap Grabar", "file " + Clip, "tap Parar", "tap Reproducir", "wait 3000", "wait 3500", "tap Enviar"));
+                var playing = output.Substring(output.IndexOf("> wait 3000"), output.IndexOf("> wait 3500") - output.IndexOf("> wait 3000"));
 
+                Assert.Matches("label lblSeconds: 00:0[34]\n", playing);
                 Assert.Contains("button bntPlay: Reproducir\n", output);
                 Assert.Contains("[reproduciendo] record.mp3", output);
                 Assert.Contains("image Image: ic_headset · Ana", output);

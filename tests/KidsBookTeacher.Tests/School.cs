@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace KidsBookTeacher.Tests
 {
@@ -60,6 +61,52 @@ namespace KidsBookTeacher.Tests
         {
             process.Kill(true);
             process.Dispose();
+        }
+    }
+
+    /// <summary>The phone's line to the server: while cut, each connection is taken and closed at once.</summary>
+    public class Line : IDisposable
+    {
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly System.Collections.Generic.List<TcpClient> open = new System.Collections.Generic.List<TcpClient>();
+        volatile bool cut;
+
+        public string Url { get; }
+
+        public Line(string server)
+        {
+            var target = new Uri(server);
+            listener.Start();
+            Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var phone = await listener.AcceptTcpClientAsync();
+                    if (cut)
+                    {
+                        phone.Close();
+                        continue;
+                    }
+                    var school = new TcpClient(target.Host, target.Port);
+                    lock (open) open.AddRange(new[] { phone, school });
+                    _ = phone.GetStream().CopyToAsync(school.GetStream()).ContinueWith(t => school.Close());
+                    _ = school.GetStream().CopyToAsync(phone.GetStream()).ContinueWith(t => phone.Close());
+                }
+            });
+        }
+
+        /// <summary>Cuts the line (true), closing what is open, or mends it (false).</summary>
+        public void Cut(bool cut)
+        {
+            this.cut = cut;
+            lock (open) open.ForEach(x => x.Close());
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+            Cut(true);
         }
     }
 }

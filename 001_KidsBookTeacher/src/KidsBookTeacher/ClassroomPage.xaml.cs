@@ -170,7 +170,7 @@ namespace KidsBookTeacher
                         // The page is downloaded before the connection check. Any failure, from a
                         // bad address or from the network, shows one message and creates nothing.
                         // If there is no title tag, the title is an empty string.
-                        title = System.Text.RegularExpressions.Regex.Match(webClient.DownloadString(result.Value), @"\<title\b[^>]*\>\s*(?<Title>[\s\S]*?)\</title\>", RegexOptions.IgnoreCase).Groups["Title"].Value;
+                        title = System.Text.RegularExpressions.Regex.Match(await webClient.DownloadStringTaskAsync(result.Value), @"\<title\b[^>]*\>\s*(?<Title>[\s\S]*?)\</title\>", RegexOptions.IgnoreCase).Groups["Title"].Value;
                     }
                     catch (Exception)
                     {
@@ -241,18 +241,19 @@ namespace KidsBookTeacher
                         {
                             try
                             {
-                                // The name is changed on the shared Document before the call. Only
-                                // SaveDocument persists it, and that runs only when the server
-                                // confirms.
-                                document.Name = result.Text.Replace("/", "-");
+                                // The name is changed on a copy of the shared Document. Only
+                                // SaveDocument persists it and lists it, and that runs only when
+                                // the server confirms.
+                                Document renamed = document.CloneJson2<Document, Document>();
+                                renamed.Name = result.Text.Replace("/", "-");
                                 bool msg;
                                 using (WebAPI api = new WebAPI())
                                 {
-                                    msg = await api.getAPI.UpdateDocument(document);
+                                    msg = await api.getAPI.UpdateDocument(renamed);
                                 }
                                 if (msg)
                                 {
-                                    ClassroomViewModel.Instance.SaveDocument(document);
+                                    ClassroomViewModel.Instance.SaveDocument(renamed);
                                 }
                             }
                             catch (Exception ex)

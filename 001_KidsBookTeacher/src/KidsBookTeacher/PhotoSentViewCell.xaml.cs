@@ -58,7 +58,7 @@ namespace KidsBookTeacher
             CopyAction.CommandParameter = message;
 
             // The cell is recycled, so actions removed for one message stay removed for the next;
-            // the count check keeps a second Remove from running once Delete is gone.
+            // Delete is removed only while the cell still holds it.
             var caller = App.Navigation.Navigation.NavigationStack.LastOrDefault().GetType().Name;
             if (App.CurrentTeacher.IsDirector || ((App.CurrentSchool.Edition == EditionsEnum.PREMIUM) && (App.CurrentTeacher.Permissions.HasFlag(TeacherPermissionsEnum.DeleteMessages)) && (message.Sender == MessageSenderEnum.Teacher)))
             {
@@ -66,11 +66,11 @@ namespace KidsBookTeacher
                 {
                     DeleteAction.CommandParameter = message;
                 }
-                else if (ContextActions.Count > 2)
+                else if (ContextActions.Contains(DeleteAction))
                     ContextActions.Remove(DeleteAction);
             }
             else
-            if (ContextActions.Count > 2)
+            if (ContextActions.Contains(DeleteAction))
                 ContextActions.Remove(DeleteAction);
 
             // On iOS, or when the school isolates teacher media, Share is removed and never added

@@ -23,6 +23,7 @@ namespace Dortatro.Pages
         private bool isRecording = false;
         private bool isPlaying = false;
         private bool isTimerRunning = false;
+        private int timerRun = 0;
         private TimeSpan AudioTime;
 
         public AudioRecorderPage()
@@ -41,6 +42,14 @@ namespace Dortatro.Pages
 
             // Set command
             SendBtn.Command = SendAudioCommand;
+        }
+
+        /// <summary>The service is shared by every recorder page, so a closed page stops listening to it.</summary>
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            audioservice.Recorded -= Audioservice_OnRecorded;
+            audioservice.FinishedPlaying -= Audioservice_FinishedPlaying;
         }
 
         /// <summary>
@@ -82,10 +91,11 @@ namespace Dortatro.Pages
             isTimerRunning = true;
 
             // The tick keeps firing while it returns true; clearing isTimerRunning from any stop
-            // path ends it on the next tick, so a stale timer adds at most one more callback.
+            // path, or starting a newer timer, ends it on the next tick without counting.
+            var run = ++timerRun;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
-                if (isTimerRunning)
+                if (isTimerRunning && run == timerRun)
                 {
                     AudioTime = AudioTime.Add(new TimeSpan(0, 0, 1));
                     lblSeconds.Text = AudioTime.ToString(@"mm\:ss");
@@ -109,7 +119,7 @@ namespace Dortatro.Pages
 
                 }
 
-                return isTimerRunning;
+                return isTimerRunning && run == timerRun;
             });
 
             isRecording = true;
@@ -199,22 +209,23 @@ namespace Dortatro.Pages
                     // recording, playback has no length cut-off here.
                     isTimerRunning = true;
 
+                    var run = ++timerRun;
                     Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                     {
-                        if (isTimerRunning)
+                        if (isTimerRunning && run == timerRun)
                         {
                             AudioTime = AudioTime.Add(new TimeSpan(0, 0, 1));
                             lblSeconds.Text = AudioTime.ToString(@"mm\:ss");
                         }
 
-                        return isTimerRunning;
+                        return isTimerRunning && run == timerRun;
                     });
                     audioservice.PlayAudio(file);
                 }
             }
             catch (Exception)
             {
-
+                StopRecording();
             }
         }
 

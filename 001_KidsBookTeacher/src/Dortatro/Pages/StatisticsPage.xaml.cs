@@ -27,8 +27,8 @@ namespace Dortatro.Pages {
                 // La carga de datos se realiza en OnAppearing, así la página de estadísticas se abre instantaneamente
                 // en vez de esperar a que los datos sean devueltos.
                 await navigation.PushAsyncSingle(_page, false);
-            } catch (Exception) {
-
+            } catch (Exception ex) {
+                Acr.UserDialogs.UserDialogs.Instance.Alert(KidsBook.WebAPI.WebAPI.GetExceptionMessage(ex), "", "OK");
             }        
         }
 

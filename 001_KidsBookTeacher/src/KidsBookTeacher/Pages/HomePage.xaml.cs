@@ -8,6 +8,7 @@ using KidsBookTeacher.ViewModels;
 using KidsBookTeacher.Model;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
+using Dortatro.Utils;
 
 namespace KidsBookTeacher.Pages
 {
@@ -37,8 +38,10 @@ namespace KidsBookTeacher.Pages
                     case EventActionEnum.OpenPopup:
                         await this.DisplayAlert("", ((CalendarEvent)e.Item).ActionParam, "OK");
                         break;
-                    case EventActionEnum.OpenBrowser:
                     case EventActionEnum.Call:
+                        PhoneDialer.Open(_event.ActionParam);
+                        break;
+                    case EventActionEnum.OpenBrowser:
                         string url = _event.ActionParam;
                         if (url.ToLower().StartsWith("www"))
                             url = "http://" + url;
@@ -124,10 +127,11 @@ namespace KidsBookTeacher.Pages
                         try
                         {
                             MenuItem menuitem = (MenuItem)sender;
-                            CalendarEvent calevent = (CalendarEvent)menuitem.CommandParameter;
-                            // Deletion is sent as a save of the same event with its texts emptied
-                            // and Deleted set; the returned id is then applied locally so the view
-                            // model can drop or update it.
+                            CalendarEvent calevent = ((CalendarEvent)menuitem.CommandParameter).CloneJson2<CalendarEvent, CalendarEvent>();
+                            // Deletion is sent as a save of a copy of the event with its texts
+                            // emptied and Deleted set, so a failed call leaves the shown event as
+                            // it was; the returned id is then applied locally so the view model
+                            // can drop or update it.
                             calevent.Title = "";
                             calevent.Location = "";
                             calevent.ActionParam = "";
@@ -164,9 +168,8 @@ namespace KidsBookTeacher.Pages
         private void ViewCell_BindingContextChanged(object sender, EventArgs e)
         {
             base.OnBindingContextChanged();
-            // The page's binding context is tested here, not the cell's; a cell whose context is
-            // not a CalendarEvent fails below.
-            if (BindingContext == null)
+            // A recycled cell whose context is cleared has no event to act on.
+            if (((ViewCell)sender).BindingContext == null)
                 return;
 
 

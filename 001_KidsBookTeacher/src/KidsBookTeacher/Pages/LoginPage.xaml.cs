@@ -523,10 +523,12 @@ namespace KidsBookTeacher.Pages
                             InsertOrUpdate(statuslist.DeletedMessages);
                             ReportViewModel.ClearOldReportBase();
                             ReportViewModel.UpdateReports(statuslist.Reports, teacher.SchoolID);
-                        }
-                        finally
-                        {
                             DBManager.getDB().Database.Commit();
+                        }
+                        catch
+                        {
+                            DBManager.getDB().Database.Rollback();
+                            throw;
                         }
 
                         // Comprobamos si hay fotos de perfil

@@ -6,6 +6,7 @@ using KidsBookTeacher.ViewModels;
 using KidsBookTeacher.Model;
 using KidsBook.WebAPI;
 using KidsBookTeacher.Database;
+using Dortatro.Utils;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -72,9 +73,10 @@ namespace KidsBookTeacher.Pages
 
 			if (confirm)
 			{
-				var foodmenu = FoodCalendarViewModel.Instance.Current_Menu;
-				// Deletion goes through the same SetMenu call as saving: the record is flagged
-				// Deleted and its dishes blanked.
+				var foodmenu = FoodCalendarViewModel.Instance.Current_Menu.CloneJson2<FoodMenu, FoodMenu>();
+				// Deletion goes through the same SetMenu call as saving: a copy of the record is
+				// flagged Deleted and its dishes blanked, so a failed call leaves the edited menu
+				// as it was.
 				foodmenu.Deleted = true;
 				foodmenu.Breakfast = "";
 				foodmenu.FirstDish = "";

@@ -14,8 +14,8 @@ namespace KidsBookTeacher.PictureGallery
     {
 
         /// <summary>
-        /// One page instance is reused for every photo, so the share-button visibility set in the
-        /// constructor reflects the school settings at the first open only.
+        /// One page instance is reused for every photo, so the share-button visibility follows
+        /// the current school's settings at each open.
         /// </summary>
         private static ZoomViewerPage zoomviewerpage;
         private string photo;
@@ -30,6 +30,7 @@ namespace KidsBookTeacher.PictureGallery
             // Must be set before the push, because OnAppearing reads photo to build the page; each
             // call replaces the previous file.
             zoomviewerpage.photo = filename;            
+            zoomviewerpage.sharebtn.IsVisible = !MasterViewModel.Instance.CurrentSchool.Settings.HasFlag(SettingsEnum.IsolateTeacherMedia);
 
             await System.Threading.Tasks.Task.Yield();
             await App.Navigation.Navigation.PushModalAsync(zoomviewerpage, false);

@@ -786,8 +786,9 @@ namespace KidsBookTeacher.ViewModels
 
         /// <summary>
         /// Only today's report is written, and only when it is being marked sent or differs from
-        /// the stored copy. The old row is deleted and the new one inserted. The stored Time is
-        /// carried over so a send time is not lost.
+        /// the stored copy. The old row is deleted and the new one inserted. Unless the report is
+        /// being marked sent with its new send time, the stored Time is carried over so a send
+        /// time is not lost.
         /// </summary>
         public void SaveData(bool sent, Report currentreport)
         {
@@ -801,7 +802,10 @@ namespace KidsBookTeacher.ViewModels
                 if (sr != null)
                 {
                     DBManager.getDB().Database.Delete(sr);
-                    currentreport.Time = sr.Time;
+                    if (!sent)
+                    {
+                        currentreport.Time = sr.Time;
+                    }
                 }
 
                 currentreport.Sent = sent;
