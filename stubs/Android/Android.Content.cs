@@ -293,6 +293,8 @@ namespace Android.Content
                     throw new Java.Lang.Exception("CursorIndexOutOfBoundsException: column " + columnIndex);
                 return values[columnIndex];
             }
+
+            public void Close() => onRow = false;
         }
     }
 

@@ -9,5 +9,7 @@ namespace Android.Database
         int GetColumnIndex(string columnName);
 
         string GetString(int columnIndex);
+
+        void Close();
     }
 }

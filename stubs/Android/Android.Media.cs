@@ -233,6 +233,9 @@ namespace Android.Media
             playing++;
             Screen.Log("[reproducción detenida] " + System.IO.Path.GetFileName(path));
         }
+
+        /// <summary>Frees the player: a clip still playing stops and never completes.</summary>
+        public void Release() => playing++;
     }
 
     public enum MetadataKey
@@ -258,6 +261,8 @@ namespace Android.Media
                 return info.DurationMs.ToString();
             return null;
         }
+
+        public void Release() => info = null;
     }
 
     public enum ThumbnailKind

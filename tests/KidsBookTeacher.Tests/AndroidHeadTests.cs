@@ -78,6 +78,55 @@ namespace KidsBookTeacher.Tests
                 Assert.False(File.Exists(Path.Combine(phone.DataDir, "sdcard", "kidfyteacher2", "photos", ".nomedia")));
             }
         }
+
+        /// <summary>The test clip, its header saying it lasts length x 256 + 111 ms (0x2F: 12 s, 0xFF: 65 s).</summary>
+        static string Clip(Phone phone, byte length)
+        {
+            var bytes = File.ReadAllBytes(Path.Combine(System.AppContext.BaseDirectory, "clip.mp4"));
+            bytes[Encoding.Latin1.GetString(bytes).IndexOf("mvhd") + 22] = length;
+            var file = Path.Combine(Directory.CreateDirectory(phone.DataDir).FullName, length + ".mp4");
+            File.WriteAllBytes(file, bytes);
+            return file;
+        }
+
+        [Fact]
+        public void AudioPlaysNothingBeforeARecordingAndOneClipAtATime()
+        {
+            using (var phone = new Phone())
+            {
+                var output = phone.Run(school.Url, Phone.FirstSignIn("ana.pinos", "ana123").Concat(new[] { "row lstLiew Lucía", "tab Mensajes", "tap Adjuntar", "pick 4", "tap Grabar", "cancel", "tap Parar", "wait 1500", "tap Reproducir", "tap Parar",
+                    "tap Grabar", "file " + Clip(phone, 0x2F), "tap Parar", "wait 1500", "tap Reproducir", "back", "tap Adjuntar", "pick 4", "tap Grabar", "file " + Clip(phone, 0xFF), "tap Parar", "wait 1500", "tap Reproducir", "wait 12000", "tap Parar" }).ToArray());
+
+                Assert.DoesNotContain("[no se puede]", output);
+                Assert.Contains("[reproducción detenida] record.mp3", output);
+            }
+        }
+
+        class Share : KidsBookTeacher.Droid.MainActivity
+        {
+            public void Receive(Android.Content.Intent intent) => OnNewIntent(intent);
+        }
+
+        [Fact]
+        public void ShareWithAnEmptyExtraBringsItsFile()
+        {
+            var share = new Share();
+            Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(share, null);
+            share.Receive(new Android.Content.Intent(Android.Content.Intent.ActionSend).PutExtra(Android.Content.Intent.ExtraStream, Android.Content.ContentResolver.Publish("informe.pdf")).PutExtra("android.intent.extra.SUBJECT", (string)null));
+
+            Assert.Equal("informe.pdf", App.SharedPickedFile.Filename);
+        }
+
+        [Fact]
+        public void VideoRecorderRendererLetsGoOfItsElement() => new KidsBookTeacher.Droid.VideoRecorderRenderer(new Share()).SetElement(null);
+
+        [Fact]
+        public void FocusableEffectIsFoundByItsName()
+        {
+            Xamarin.Forms.Forms.Init(null, null);
+
+            Assert.Equal("FocusableEffect", Xamarin.Forms.Effect.Resolve("Dortatro.FocusableEffect").GetType().Name);
+        }
     }
 
     public class RendererTests

@@ -78,16 +78,20 @@ namespace Dortatro.Droid
             var audioTemp = new File(filename);
             audioTemp.SetReadable(true);
             var uri = FileProvider.GetUriForFile(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity, global::Android.App.Application.Context.PackageName + ".fileprovider", audioTemp);
+            // The previous player is released first, so it stops and no two play at once.
+            player?.Release();
             // MediaPlayer.Create prepares synchronously, and the result is null if the URI cannot
-            // be played.
+            // be played; then nothing plays.
             player = MediaPlayer.Create(global::Android.App.Application.Context, uri);
+            if (player == null)
+                return;
             player.Completion += Player_Completion;
             player.Start();
         }
 
         public void StopPlaying()
         {
-            player.Stop();
+            player?.Stop();
         }
 
         void Player_Completion(object sender, EventArgs e)

@@ -3,7 +3,8 @@ using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: Xamarin.Forms.Dependency(typeof(Dortatro.Droid.FocusableEffect))]
+[assembly: ResolutionGroupName("Dortatro")]
+[assembly: ExportEffect(typeof(Dortatro.Droid.FocusableEffect), "FocusableEffect")]
 namespace Dortatro.Droid
 {
 	/// <summary>

@@ -231,7 +231,7 @@ namespace Dortatro.Droid
 				}
 				catch (System.Exception ex)
 				{
-					Toast.MakeText(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity, "No hay aplicación que pueda visualizar PDFs", ToastLength.Short).Show();
+					Toast.MakeText(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity, "No hay aplicación que pueda visualizar este fichero", ToastLength.Short).Show();
 				}
 			}
 		}
@@ -280,6 +280,7 @@ namespace Dortatro.Droid
 				using (MemoryStream stream = new MemoryStream())
 				{
 					tbitmap.Compress(Bitmap.CompressFormat.Jpeg, quality, stream);
+					tbitmap.Recycle();
 					if (stream != null)
 					{
 						// The stream is rewound after Compress leaves it positioned at its end.
@@ -358,6 +359,7 @@ namespace Dortatro.Droid
 			// Metadata duration is in milliseconds. Dividing by 1000 gives whole seconds,
 			// truncated, so 5999 ms becomes 5.
 			var duration = Java.Lang.Long.ParseLong(readMetaData.ExtractMetadata(MetadataKey.Duration)) / 1000;
+			readMetaData.Release();
 			return duration;
 		}
 

@@ -112,7 +112,7 @@ namespace KidsBookTeacher.Droid
                 foreach (string key in keys)
                 {
                     var value = bundle.Get(key);
-                    extraValues.Add(key, value.ToString());
+                    extraValues.Add(key, value?.ToString());
                 }
 
                 var uri = (Android.Net.Uri)intent.Extras.Get(Intent.ExtraStream);
@@ -199,6 +199,7 @@ namespace KidsBookTeacher.Droid
                     // If it does, read the file name from the DISPLAY_NAME column
                     filename = cursor.GetString(cursor.GetColumnIndex("_display_name"));
                 }
+                cursor?.Close();
             }
             else
             {

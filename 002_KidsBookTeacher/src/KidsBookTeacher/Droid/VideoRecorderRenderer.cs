@@ -32,13 +32,16 @@ namespace KidsBookTeacher.Droid {
 
         protected override void OnElementChanged(ElementChangedEventArgs<VideoRecorder> e) {
             base.OnElementChanged(e);
+            if (e.NewElement == null)
+                return;
             var path = Path.Combine(DependencyService.Get<IImageResizer>().getFolder(FolderTypeEnum.TEMP), "video.mp4");
             // The file name is fixed, so each recording overwrites the previous one.
             e.NewElement.FileName = path;
             ((Android.App.Activity)Context).RequestedOrientation = Android.Content.PM.ScreenOrientation.Landscape;
-            // Requires RecordAction to have run first, since recorder is null until then.
+            // Does nothing before RecordAction has run or once the recording has ended, since
+            // recorder is null then.
             e.NewElement.StopAction=new Action(()=> {
-                recorder.Stop();
+                recorder?.Stop();
 				Recorder_Info(null,null);
             });
 
@@ -72,12 +75,16 @@ namespace KidsBookTeacher.Droid {
         }
 
         /// <summary>
-        /// Handles every info event, not only the duration limit. The recorder is released each
-        /// time, so RecordAction creates a new one for each recording.
+        /// Handles every info event, not only the duration limit. The recorder is released and
+        /// dropped, so a later call does nothing and RecordAction creates a new one for each
+        /// recording.
         /// </summary>
         private void Recorder_Info(object sender, MediaRecorder.InfoEventArgs e) {
+			if (recorder == null)
+				return;
 			videoview.StopPlayback();
 			recorder.Release();
+			recorder = null;
 			Element.RaiseRecorded(EventArgs.Empty);
 		}
 
