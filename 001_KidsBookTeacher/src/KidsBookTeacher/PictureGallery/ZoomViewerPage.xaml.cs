@@ -44,11 +44,6 @@ namespace KidsBookTeacher.PictureGallery
 
             // fix for ios 11 top page startup margin
             ((Xamarin.Forms.Page)this).On<iOS>().SetUseSafeArea(true);
-
-            if (MasterViewModel.Instance.CurrentSchool.Settings.HasFlag(SettingsEnum.IsolateTeacherMedia))
-            {
-                sharebtn.IsVisible = false;
-            }
         }
 
         protected override void OnAppearing()
