@@ -1,11 +1,17 @@
 using Acr.UserDialogs;
+using FFImageLoading.Forms;
 using KidsBookTeacher.ViewModels;
+using Plugin.Media;
+using Syncfusion.SfPullToRefresh.XForms;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace KidsBookTeacher
 {
+    /// <summary>
+    /// Report page.
+    /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReportPage : ContentPage
     {

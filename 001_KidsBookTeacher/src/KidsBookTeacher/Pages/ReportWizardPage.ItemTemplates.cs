@@ -2,7 +2,7 @@ using Xamarin.Forms;
 
 namespace KidsBookTeacher.Pages
 {
-    /// <summary>The wizard's lists and the row templates that ReportWizardPage.cs builds them with.</summary>
+    /// <summary>The wizard's lists and the row templates that ReportWizardPage.Layout.cs builds them with.</summary>
     public partial class ReportWizardPage : TabbedPage
     {
         ListView lstLiew0;
