@@ -110,22 +110,21 @@ namespace KidsBookTeacher
             {
                 return;
             }
-            ViewCell m = (ViewCell)sender;
-            var c = m.BindingContext;
+            ViewCell cell = (ViewCell)sender;
             // With RecycleElement, cells are reused for other rows. Clearing stops the menu from
             // collecting one extra pair of items on each rebind.
-            m.ContextActions.Clear();
+            cell.ContextActions.Clear();
             var add = new MenuItem { Text = "Renombrar" };
             // The parameter is bound to the cell's current item, so the handlers get the Document
             // shown when the item is clicked, not the one from when the menu was built.
             add.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
             add.Clicked += EditDocument_Clicked;
-            ((ViewCell)sender).ContextActions.Add(add);
+            cell.ContextActions.Add(add);
 
             var delete = new MenuItem { Text = "Eliminar", IsDestructive = true };
             delete.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
             delete.Clicked += DeleteDocument_Clicked;
-            ((ViewCell)sender).ContextActions.Add(delete);
+            cell.ContextActions.Add(delete);
         }
 
         async void lstLiewItem_ItemTapped(object sender, ItemTappedEventArgs e)
@@ -194,16 +193,16 @@ namespace KidsBookTeacher
                             newDoc.Name = title.Replace("/", "-");
                             newDoc.InlineContent = result.Value;
                             newDoc.Date = DateTime.Now;
-                            int doc;
+                            int id;
                             using (WebAPI api = new WebAPI())
                             {
-                                doc = await api.getAPI.AddDocument(newDoc);
+                                id = await api.getAPI.AddDocument(newDoc);
                             }
                             // A result above -1 is the server's ID. Only then is the document
                             // given that ID and stored locally.
-                            if (doc > -1)
+                            if (id > -1)
                             {
-                                newDoc.ID = doc;
+                                newDoc.ID = id;
                                 ClassroomViewModel.Instance.SaveDocument(newDoc);
                             }
                         }
@@ -246,12 +245,12 @@ namespace KidsBookTeacher
                                 // the server confirms.
                                 Document renamed = document.CloneJson2<Document, Document>();
                                 renamed.Name = result.Text.Replace("/", "-");
-                                bool msg;
+                                bool updated;
                                 using (WebAPI api = new WebAPI())
                                 {
-                                    msg = await api.getAPI.UpdateDocument(renamed);
+                                    updated = await api.getAPI.UpdateDocument(renamed);
                                 }
-                                if (msg)
+                                if (updated)
                                 {
                                     ClassroomViewModel.Instance.SaveDocument(renamed);
                                 }
@@ -280,12 +279,12 @@ namespace KidsBookTeacher
                         {
                             MenuItem aMenuItem = (MenuItem)sender;
                             Document document = (Document)aMenuItem.CommandParameter;
-                            bool msg;
+                            bool removed;
                             using (WebAPI api = new WebAPI())
                             {
-                                msg = await api.getAPI.RemoveDocument(document.ID);
+                                removed = await api.getAPI.RemoveDocument(document.ID);
                             }
-                            if (msg)
+                            if (removed)
                             {
                                 // Deletion is soft: the name and content are blanked and the
                                 // document is flagged Deleted, then saved, not removed locally.

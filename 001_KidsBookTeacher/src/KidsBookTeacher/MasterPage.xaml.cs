@@ -319,13 +319,13 @@ namespace KidsBookTeacher
 
         public void OnDocumentsClicked()
         {
-            List<Document> Documents = MasterViewModel.Instance.GetDocuments();
+            List<Document> documents = MasterViewModel.Instance.GetDocuments();
             // With no documents, an alert replaces the action sheet.
-            if (Documents.Count > 0)
+            if (documents.Count > 0)
             {
                 var actionConfig = new ActionSheetConfig().SetDestructive("Cancelar").SetTitle("Documentos y enlaces");
 
-                foreach (var document in Documents)
+                foreach (var document in documents)
                 {
                     actionConfig.Add(document.FileNameWithoutExtension, async () => {
                         await MasterViewModel.Instance.OpenDocument(document);

@@ -28,14 +28,14 @@ namespace KidsBookTeacher
         /// </summary>
         private bool _cropped = false;
 
-        public PhotoCropPage(string Photo)
+        public PhotoCropPage(string photo)
         {
             InitializeComponent();
             // The toolbar's Ok item binds CropImageCommand on this page, so the page is its own
             // binding context.
             this.BindingContext = this;
 
-            this.PhotoEditor.Source = Photo;
+            this.PhotoEditor.Source = photo;
         }
 
         private void PhotoEditor_ImageLoaded(object sender, ImageLoadedEventArgs args)
@@ -81,12 +81,12 @@ namespace KidsBookTeacher
                     var tempfname = Media.GetNewFilename(".jpg", FolderTypeEnum.TEMP);
                     await StreamUtils.SaveStreamToFile(tempfname, sphoto);
 
-                    string tempfname2 = Media.GetNewFilename(".jpg", FolderTypeEnum.TEMP);
+                    string resizedfname = Media.GetNewFilename(".jpg", FolderTypeEnum.TEMP);
                     // The shrunk copy goes to a second temp file, and only that copy is uploaded
                     // and stored.
-                    App.imagetool.ResizeImage(tempfname, tempfname2, 300, 300, 60, false);
+                    App.imagetool.ResizeImage(tempfname, resizedfname, 300, 300, 60, false);
 
-                    byte[] photo = StreamUtils.GetFileAsByteArray(tempfname2);
+                    byte[] photo = StreamUtils.GetFileAsByteArray(resizedfname);
 
                     using (WebAPI api = new WebAPI())
                     {

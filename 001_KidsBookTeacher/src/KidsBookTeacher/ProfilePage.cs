@@ -7,8 +7,8 @@ namespace KidsBookTeacher
 {
     public partial class ProfilePage : global::Xamarin.Forms.ContentPage
     {
-        private static bool isBusy2 = false;
-        private static object lockobj = new object();
+        private static bool isPickingPhoto = false;
+        private static object pickingPhotoLock = new object();
 
         /// <summary>
         /// Loads the XAML and then binds each named element to its field. The lookups must run

@@ -62,10 +62,10 @@ namespace KidsBookTeacher
             // The flag is shared by every ProfilePage because it is static, so a second tap while
             // a photo is being taken or picked returns here without opening another camera or
             // picker.
-            lock (lockobj)
+            lock (pickingPhotoLock)
             {
-                if (ProfilePage.isBusy2) return;
-                ProfilePage.isBusy2 = true;
+                if (ProfilePage.isPickingPhoto) return;
+                ProfilePage.isPickingPhoto = true;
             }
 
             try
@@ -123,7 +123,7 @@ namespace KidsBookTeacher
                 // Cleared on every exit path, including the offline case and a cancelled picker,
                 // so the next tap can start again; a throw that escapes would otherwise leave
                 // photo actions blocked for good.
-                ProfilePage.isBusy2 = false;
+                ProfilePage.isPickingPhoto = false;
             }
         }
 

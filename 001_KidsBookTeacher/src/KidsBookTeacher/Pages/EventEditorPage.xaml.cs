@@ -53,8 +53,8 @@ namespace KidsBookTeacher.Pages
             {
                 // Copy the value into a per-iteration local so each option's callback keeps its
                 // own type; capturing i would leave every callback reading the final loop value.
-                int val = possibleresponses[i].Item2;
-                config.Add(possibleresponses[i].Item1, () => OnResponseClicked(val));
+                int eventType = possibleresponses[i].Item2;
+                config.Add(possibleresponses[i].Item1, () => OnResponseClicked(eventType));
             }
 
             UserDialogs.Instance.ActionSheet(config);

@@ -36,7 +36,7 @@ namespace KidsBookTeacher.Pages
                 switch (_event.Action)
                 {
                     case EventActionEnum.OpenPopup:
-                        await this.DisplayAlert("", ((CalendarEvent)e.Item).ActionParam, "OK");
+                        await this.DisplayAlert("", _event.ActionParam, "OK");
                         break;
                     case EventActionEnum.Call:
                         PhoneDialer.Open(_event.ActionParam);
@@ -87,7 +87,7 @@ namespace KidsBookTeacher.Pages
                 _editorpage = new EventEditorPage();
             }
             //creo este objeto para que cuando se edite no cambien los datos del grid.
-            CalendarEvent calendarevent2 = new CalendarEvent
+            CalendarEvent editedEvent = new CalendarEvent
             {
                 ID = calendarevent.ID,
                 SchoolID = App.CurrentTeacher.SchoolID,
@@ -101,7 +101,7 @@ namespace KidsBookTeacher.Pages
                 Deleted = false
             };
 
-            _editorpage.BindingContext = calendarevent2;
+            _editorpage.BindingContext = editedEvent;
             // Make sure it's ready
             await Task.Yield();
 
@@ -188,13 +188,13 @@ namespace KidsBookTeacher.Pages
                 edit_action.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
                 edit_action.Clicked += Edit_Clicked;
 
-                ((ViewCell)sender).ContextActions.Add(edit_action);
+                cell.ContextActions.Add(edit_action);
 
                 MenuItem delete_action = new MenuItem() { Text = "Eliminar", IsDestructive = true };
                 delete_action.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
                 delete_action.Clicked += Delete_Clicked;
 
-                ((ViewCell)sender).ContextActions.Add(delete_action);
+                cell.ContextActions.Add(delete_action);
             }
         }
     }

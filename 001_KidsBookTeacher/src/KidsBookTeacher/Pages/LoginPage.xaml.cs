@@ -253,11 +253,11 @@ namespace KidsBookTeacher.Pages
                                         // Only groups of the teacher's school that are not frozen
                                         // count. With none, the user stays on this page and sees
                                         // an alert.
-                                        bool HasGroups = DBManager.getDB().Database.Table<Group>().
+                                        bool hasGroups = DBManager.getDB().Database.Table<Group>().
                                             Where(i => i.SchoolID == App.CurrentTeacher.SchoolID && !i.Frozen).Any();
                                         MasterViewModel master = MasterViewModel.Instance;
 
-                                        if (HasGroups)
+                                        if (hasGroups)
                                         {
                                             GroupViewModel vm = GroupViewModel.Instance;
                                             // The pupil list binds to the current group, which
@@ -285,7 +285,7 @@ namespace KidsBookTeacher.Pages
                                         else
                                         {
                                             dlg.Hide();
-                                            var regsDialog = UserDialogs.Instance.Alert("El centro no tiene aulas o todas las aulas están inactivas\r\n\r\nDefina al menos un aula para continuar.", "Atención", null);
+                                            UserDialogs.Instance.Alert("El centro no tiene aulas o todas las aulas están inactivas\r\n\r\nDefina al menos un aula para continuar.", "Atención", null);
 
                                         }
                                     });
@@ -372,8 +372,7 @@ namespace KidsBookTeacher.Pages
                 // stored together with the current password hash.
                 if (DBManager.getDB().Database.Table<Teacher>().Count() == 0)
                 {
-                    Teacher t = await api.getAPI.GetTeacher().ConfigureAwait(false);
-                    teacher = t as Teacher;
+                    teacher = await api.getAPI.GetTeacher().ConfigureAwait(false);
                     if (teacher != null)
                     {
                         teacher.Password = _password;
@@ -401,7 +400,7 @@ namespace KidsBookTeacher.Pages
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
                     // Only creating the instance matters here; the result is discarded.
-                    MasterPage master = MasterPage.Instance();
+                    MasterPage.Instance();
                 });
 
                 // multiple models

@@ -182,7 +182,7 @@ namespace KidsBookTeacher.Pages {
             // dessert, snack.
             Children.Add (breakfastPage);
 
-            var firstDishPage = CreatePage ("Primero", "ic_bowl", firstDishList, "FirstDishes", CreateDishHeader ("FirtDishClickedCommand"));
+            var firstDishPage = CreatePage ("Primero", "ic_bowl", firstDishList, "FirstDishes", CreateDishHeader ("FirstDishClickedCommand"));
             DataTemplate firstDishTemplate = null;
             firstDishTemplate = new DataTemplate (() => new FirstDishItemTemplate {
                 root = this,

@@ -27,7 +27,7 @@ namespace KidsBookTeacher.Pages
         public ICommand BreakfastLiquidClickedCommand { get; protected set; }
         public ICommand BreakfastSolidClickedCommand { get; protected set; }
 
-        public ICommand FirtDishClickedCommand { get; protected set; }
+        public ICommand FirstDishClickedCommand { get; protected set; }
         public ICommand SecondDishClickedCommand { get; protected set; }
         public ICommand DessertClickedCommand { get; protected set; }
         public ICommand SnackClickedCommand { get; protected set; }
@@ -63,7 +63,7 @@ namespace KidsBookTeacher.Pages
                     Breakfasts[i].Value2 = int.Parse(value);
                 }
             });
-            FirtDishClickedCommand = new Command<string>((value) =>
+            FirstDishClickedCommand = new Command<string>((value) =>
             {
                 for (int i = 0; i < FirstDishes.Count; i++)
                 {
@@ -149,12 +149,12 @@ namespace KidsBookTeacher.Pages
             Snacks.Clear();
             foreach (var st in students)
             {
-                bool BreakfastEnabled = st.FoodType == FoodTypeEnum.Food;
-                int val1 = 0, val2 = 0;
-                int val3 = 0,
-                        val4 = 0,
-                        val5 = 0,
-                        val6 = 0;
+                bool breakfastEnabled = st.FoodType == FoodTypeEnum.Food;
+                int breakfastLiquid = 0, breakfastSolid = 0;
+                int firstDish = 0,
+                        secondDish = 0,
+                        dessert = 0,
+                        snack = 0;
 
                 var report = ReportViewModel.GetSavedReport(st.ID, DateTime.Today);
                 // A report shorter than 8 characters is ignored here, since positions up to 7 are
@@ -165,21 +165,21 @@ namespace KidsBookTeacher.Pages
                     // disabled value on its item.
                     if (st.FoodType == FoodTypeEnum.Food)
                     {
-                        if (!int.TryParse(report.Values[2].ToString(), out val1)) val1 = 0;
+                        if (!int.TryParse(report.Values[2].ToString(), out breakfastLiquid)) breakfastLiquid = 0;
                     }
 
-                    if (!int.TryParse(report.Values[3].ToString(), out val2)) val2 = 0;
-                    if (!int.TryParse(report.Values[4].ToString(), out val3)) val3 = 0;
-                    if (!int.TryParse(report.Values[5].ToString(), out val4)) val4 = 0;
-                    if (!int.TryParse(report.Values[6].ToString(), out val5)) val5 = 0;
-                    if (!int.TryParse(report.Values[7].ToString(), out val6)) val6 = 0;
+                    if (!int.TryParse(report.Values[3].ToString(), out breakfastSolid)) breakfastSolid = 0;
+                    if (!int.TryParse(report.Values[4].ToString(), out firstDish)) firstDish = 0;
+                    if (!int.TryParse(report.Values[5].ToString(), out secondDish)) secondDish = 0;
+                    if (!int.TryParse(report.Values[6].ToString(), out dessert)) dessert = 0;
+                    if (!int.TryParse(report.Values[7].ToString(), out snack)) snack = 0;
                 }
 
-                Breakfasts.Add(new ReportWizardItem() { StudentID = st.ID, Name = st.Name, Value = val1, Value2 = val2, ValueEnabled = BreakfastEnabled });
-                FirstDishes.Add(new ReportWizardItem() { StudentID = st.ID, Name = st.Name, Value = val3 });
-                SecondDishes.Add(new ReportWizardItem() { StudentID = st.ID, Name = st.Name, Value = val4 });
-                Desserts.Add(new ReportWizardItem() { StudentID = st.ID, Name = st.Name, Value = val5 });
-                Snacks.Add(new ReportWizardItem() { StudentID = st.ID, Name = st.Name, Value = val6 });
+                Breakfasts.Add(new ReportWizardItem() { StudentID = st.ID, Name = st.Name, Value = breakfastLiquid, Value2 = breakfastSolid, ValueEnabled = breakfastEnabled });
+                FirstDishes.Add(new ReportWizardItem() { StudentID = st.ID, Name = st.Name, Value = firstDish });
+                SecondDishes.Add(new ReportWizardItem() { StudentID = st.ID, Name = st.Name, Value = secondDish });
+                Desserts.Add(new ReportWizardItem() { StudentID = st.ID, Name = st.Name, Value = dessert });
+                Snacks.Add(new ReportWizardItem() { StudentID = st.ID, Name = st.Name, Value = snack });
             }
 
             // Raised by hand so bindings refresh after the lists are refilled.

@@ -31,8 +31,8 @@ namespace KidsBookTeacher.PictureGallery
 			if (Image2.Source != null)
 				Image2.Source = null;
 
-			bool v1 = false;
-			bool v2 = false;
+			bool showVideoIcon1 = false;
+			bool showVideoIcon2 = false;
 
 			if (data.Photo1 != null)
             {
@@ -48,9 +48,9 @@ namespace KidsBookTeacher.PictureGallery
 					Image1.Source = data.Photo1.ThumbFileName;
 					Image2.Source = data.Photo2?.ThumbFileName;
 
-					v1 = true;
+					showVideoIcon1 = true;
 					// With no second item the right cell stays empty and its icon hidden.
-					v2 = data.Photo2!=null;
+					showVideoIcon2 = data.Photo2!=null;
 				}
 
                 ((TapGestureRecognizer)Image1.GestureRecognizers[0]).CommandParameter = data.Photo1;
@@ -59,8 +59,8 @@ namespace KidsBookTeacher.PictureGallery
 
 	        // Icons are reset on every bind, so a recycled cell never keeps a play icon from a
 	        // video row.
-	        Video_Icon1.IsVisible = v1;
-			Video_Icon2.IsVisible = v2;
+	        Video_Icon1.IsVisible = showVideoIcon1;
+			Video_Icon2.IsVisible = showVideoIcon2;
 
 
             base.OnBindingContextChanged();

@@ -43,7 +43,7 @@ namespace KidsBookTeacher.PictureGallery
             InitializeComponent();
 
             // fix for ios 11 top page startup margin
-            ((Xamarin.Forms.Page)this).On<iOS>().SetUseSafeArea(true);
+            On<iOS>().SetUseSafeArea(true);
         }
 
         protected override void OnAppearing()

@@ -28,12 +28,12 @@ namespace KidsBookTeacher.Pages.Classroom
         __InitComponentRuntime ();
         return;
       }
-      var profile___ = this;
+      var page___ = this;
       
-      global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (profile___, new global::System.Uri ("Pages\\Classroom\\DocumentEditorPage.xaml" + ";assembly=" + "KidsBookTeacher", global::System.UriKind.RelativeOrAbsolute), 2, 2);
+      global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (page___, new global::System.Uri ("Pages\\Classroom\\DocumentEditorPage.xaml" + ";assembly=" + "KidsBookTeacher", global::System.UriKind.RelativeOrAbsolute), 2, 2);
       // Reuses an existing name scope so names already registered on the page are kept.
-      var nameScope___ = global::Xamarin.Forms.Internals.NameScope.GetNameScope(profile___) ?? new global::Xamarin.Forms.Internals.NameScope();
-      global::Xamarin.Forms.Internals.NameScope.SetNameScope(profile___, nameScope___);
+      var nameScope___ = global::Xamarin.Forms.Internals.NameScope.GetNameScope(page___) ?? new global::Xamarin.Forms.Internals.NameScope();
+      global::Xamarin.Forms.Internals.NameScope.SetNameScope(page___, nameScope___);
     }
 
     void __InitComponentRuntime ()

@@ -115,7 +115,7 @@ namespace KidsBookTeacher.Pages.Messaging {
         /// the image; a null item or name does nothing.
         /// </summary>
         private void ToolbarItemSelected(System.Object sender, ToolbarItemSelectedEventArgs e) {
-            if (e.ToolbarItem != null && e.ToolbarItem != null && e.ToolbarItem.Name != null) {
+            if (e.ToolbarItem != null && e.ToolbarItem.Name != null) {
                 if (e.ToolbarItem.Name.StartsWith("v_")) {
                     var activeItem = DependencyService.Get<ICustomViewResourceDependencyService>().GetCustomView(e.ToolbarItem.Name, this);
                     PhotoEditor.AddCustomView(activeItem, new CustomViewSettings());
@@ -202,7 +202,6 @@ namespace KidsBookTeacher.Pages.Messaging {
         }
 
         private void PhotoEditor_ImageSaved(System.Object sender, ImageSavedEventArgs args) {
-            string returnLocation = args.Location;
         }
 
         /// <summary>
