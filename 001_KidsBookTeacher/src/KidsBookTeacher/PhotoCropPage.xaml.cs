@@ -52,7 +52,7 @@ namespace KidsBookTeacher
 
             this.PhotoEditor.Crop();
             // Saving raises ImageSaving, and the upload starts from the stream it delivers.
-            this.PhotoEditor.Save("jpg", new Size(300, 300));
+            this.PhotoEditor.Save("jpg", new Size(AppData.PROFILE_PHOTO_SIZE, AppData.PROFILE_PHOTO_SIZE));
         }
 
         async void PhotoEditor_ImageSaving(object sender, ImageSavingEventArgs args)
@@ -84,7 +84,7 @@ namespace KidsBookTeacher
                     string resizedfname = Media.GetNewFilename(".jpg", FolderTypeEnum.TEMP);
                     // The shrunk copy goes to a second temp file, and only that copy is uploaded
                     // and stored.
-                    App.imagetool.ResizeImage(tempfname, resizedfname, 300, 300, 60, false);
+                    App.imagetool.ResizeImage(tempfname, resizedfname, AppData.PROFILE_PHOTO_SIZE, AppData.PROFILE_PHOTO_SIZE, AppData.PROFILE_PHOTO_QUALITY, false);
 
                     byte[] photo = StreamUtils.GetFileAsByteArray(resizedfname);
 

@@ -86,7 +86,7 @@ namespace KidsBookTeacher.Pages
             inputBox.TextChanged += (sender, args) =>
             {
                 var value = inputBox.Text;
-                const int MAXLEN = 200;
+                const int MAXLEN = AppData.MAX_REPORT_MESSAGE_LENGHT;
 
                 // Input is capped at 200 characters. Each keystroke beyond the cap drops the last
                 // character and writes the text back.
