@@ -64,7 +64,7 @@ namespace Dortatro.Droid
 							int orientation;
 							using (var exif = new ExifInterface(sourceFile))
 							{
-								orientation = exif.GetAttributeInt(ExifInterface.TagOrientation, (int)ExifInterface.OrientationNormal);
+								orientation = exif.GetAttributeInt(ExifInterface.TagOrientation, ExifInterface.OrientationNormal);
 							}
 
 							// EXIF orientation is read from the file, not the bitmap, because

@@ -56,7 +56,7 @@ namespace Dortatro.Droid.CustomRenderers
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var fabView = (FabView)Control;
+            var fabView = Control;
             if (e.PropertyName == FloatingActionButton.ButtonColorProperty.PropertyName)
             {
                 ViewCompat.SetBackgroundTintList(fabView, ColorStateList.ValueOf(ColorExtensions.ToAndroid(Element.ButtonColor)));

@@ -19,7 +19,7 @@ namespace KidsBookTeacher.Droid.Renderers {
 			// Runs once Control exists and the renderer is set. It makes the keyboard's action key
 			// a Done key.
 			if (e.PropertyName.ToLower() == "renderer") {
-				((EditText)Control).ImeOptions = ImeAction.Done;
+				Control.ImeOptions = ImeAction.Done;
 			}
 		}
     }
