@@ -387,8 +387,7 @@ namespace Dortatro.Droid
 
 		public System.IO.Stream GetStreamFromURI(string URI)
 		{
-			var stream = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.ContentResolver.OpenInputStream(global::Android.Net.Uri.Parse(URI));
-			return stream;
+			return Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.ContentResolver.OpenInputStream(global::Android.Net.Uri.Parse(URI));
 		}
 
 		/// <summary>

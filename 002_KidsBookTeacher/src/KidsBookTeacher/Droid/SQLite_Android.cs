@@ -13,8 +13,7 @@ namespace KidsBookTeacher.Droid {
 		public SQLiteConnection GetConnection() {
 			var sqliteFilename = "dortatro5.db3";
 			var path = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), sqliteFilename);
-			var conn = new SQLite.SQLiteConnection(path, SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex | SQLiteOpenFlags.ReadWrite,true);
-			return conn;
+			return new SQLite.SQLiteConnection(path, SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex | SQLiteOpenFlags.ReadWrite,true);
 		}
 		/// <summary>
 		/// Returns null when the old file is absent. Otherwise it returns the first Teacher row's
