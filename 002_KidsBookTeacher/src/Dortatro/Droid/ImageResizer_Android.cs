@@ -213,12 +213,12 @@ namespace Dortatro.Droid
 					default:
 						mimetype = "*/*"; break;
 				}
-				Java.IO.File audioTemp = new Java.IO.File(filename);
-				audioTemp.SetReadable(true);
+				Java.IO.File file = new Java.IO.File(filename);
+				file.SetReadable(true);
 
 				// The authority must match the FileProvider declared in the manifest as
 				// "<package>.fileprovider", otherwise GetUriForFile throws.
-				var uri = global::AndroidX.Core.Content.FileProvider.GetUriForFile(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity, global::Android.App.Application.Context.PackageName + ".fileprovider", audioTemp);
+				var uri = global::AndroidX.Core.Content.FileProvider.GetUriForFile(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity, global::Android.App.Application.Context.PackageName + ".fileprovider", file);
 
 				Intent intent = new Intent(Intent.ActionView);
 				intent.SetDataAndType(uri, mimetype);
