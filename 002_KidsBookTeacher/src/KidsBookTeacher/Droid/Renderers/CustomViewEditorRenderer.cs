@@ -5,7 +5,7 @@ using Dortatro.Controls;
 using Syncfusion.SfImageEditor.XForms.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using SIApp = Syncfusion.SfImageEditor.XForms.SfImageEditor;
+using SfImageEditor = Syncfusion.SfImageEditor.XForms.SfImageEditor;
 
 [assembly: ExportRenderer(typeof(CustomImageEditor), typeof(KidsBookTeacher.Droid.Renderers.CustomViewEditorRenderer))]
 
@@ -18,7 +18,7 @@ namespace KidsBookTeacher.Droid.Renderers {
 		internal static Android.Content.Context NativeContext;
 		public CustomViewEditorRenderer(Android.Content.Context context) : base(context) {
         }
-		protected override void OnElementChanged(ElementChangedEventArgs<SIApp> e) {
+		protected override void OnElementChanged(ElementChangedEventArgs<SfImageEditor> e) {
 			base.OnElementChanged(e);
 			NativeContext = this.Context;
 		}
