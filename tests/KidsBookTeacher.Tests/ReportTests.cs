@@ -287,7 +287,7 @@ namespace KidsBookTeacher.Tests
         /// <summary>Stores the last server copy (the base) and the teacher's unsent copy, then merges the server's new copy.</summary>
         static Report Merge(Report server, Report base_, Report saved)
         {
-            if (base_ != null) db.Insert(base_.CloneJson2<Report, Report_Base>());
+            if (base_ != null) db.Insert(base_.CloneJson<Report, Report_Base>());
             saved.Sent = false;
             db.Insert(saved);
             ReportViewModel.UpdateReports(new List<Report> { server }, 1);

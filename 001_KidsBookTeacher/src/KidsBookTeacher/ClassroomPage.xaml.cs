@@ -243,7 +243,7 @@ namespace KidsBookTeacher
                                 // The name is changed on a copy of the shared Document. Only
                                 // SaveDocument persists it and lists it, and that runs only when
                                 // the server confirms.
-                                Document renamed = document.CloneJson2<Document, Document>();
+                                Document renamed = document.CloneJson<Document, Document>();
                                 renamed.Name = result.Text.Replace("/", "-");
                                 bool updated;
                                 using (WebAPI api = new WebAPI())

@@ -14,7 +14,7 @@ namespace Dortatro.Utils
         }
 
         /// <summary>Copies an object into another type that has the same JSON fields.</summary>
-        public static U CloneJson2<T, U>(this T source)
+        public static U CloneJson<T, U>(this T source)
         {
             return JsonConvert.DeserializeObject<U>(JsonConvert.SerializeObject(source));
         }

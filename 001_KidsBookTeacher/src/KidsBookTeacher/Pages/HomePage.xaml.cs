@@ -127,7 +127,7 @@ namespace KidsBookTeacher.Pages
                         try
                         {
                             MenuItem menuitem = (MenuItem)sender;
-                            CalendarEvent calevent = ((CalendarEvent)menuitem.CommandParameter).CloneJson2<CalendarEvent, CalendarEvent>();
+                            CalendarEvent calevent = ((CalendarEvent)menuitem.CommandParameter).CloneJson<CalendarEvent, CalendarEvent>();
                             // Deletion is sent as a save of a copy of the event with its texts
                             // emptied and Deleted set, so a failed call leaves the shown event as
                             // it was; the returned id is then applied locally so the view model

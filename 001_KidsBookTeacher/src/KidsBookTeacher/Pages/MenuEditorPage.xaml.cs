@@ -73,7 +73,7 @@ namespace KidsBookTeacher.Pages
 
 			if (confirm)
 			{
-				var foodmenu = FoodCalendarViewModel.Instance.Current_Menu.CloneJson2<FoodMenu, FoodMenu>();
+				var foodmenu = FoodCalendarViewModel.Instance.Current_Menu.CloneJson<FoodMenu, FoodMenu>();
 				// Deletion goes through the same SetMenu call as saving: a copy of the record is
 				// flagged Deleted and its dishes blanked, so a failed call leaves the edited menu
 				// as it was.

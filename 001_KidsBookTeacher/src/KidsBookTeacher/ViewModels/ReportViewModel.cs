@@ -1044,7 +1044,7 @@ namespace KidsBookTeacher.ViewModels
                     saved_report_base = GetSaved_BaseReport(rep.StudentID, date);
                     // Snapshot of the incoming server report, taken before merging. It becomes the
                     // base for the next merge today.
-                    rep_base = rep.CloneJson2<Report, Report_Base>();
+                    rep_base = rep.CloneJson<Report, Report_Base>();
                     if (saved_report == null || saved_report.Sent)
                     {
                         rep.Sent = true;
@@ -1055,7 +1055,7 @@ namespace KidsBookTeacher.ViewModels
                         // Si es el primer informe del día que me llega del server, el informe base es un informe vacío
                         if (saved_report_base == null)
                         {
-                            saved_report_base = GetEmptyReport(DBManager.getDB().Database.Table<Student>().Where(x => x.ID == rep.StudentID).FirstOrDefault()).CloneJson2<Report, Report_Base>();
+                            saved_report_base = GetEmptyReport(DBManager.getDB().Database.Table<Student>().Where(x => x.ID == rep.StudentID).FirstOrDefault()).CloneJson<Report, Report_Base>();
                         }
 
                         // Comparamos los ítems unito a unito. Para los que sean diferentes, respetamos el informe de la escritora
