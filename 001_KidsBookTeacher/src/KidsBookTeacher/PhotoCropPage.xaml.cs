@@ -101,7 +101,7 @@ namespace KidsBookTeacher
                             {
                                 GroupViewModel.Instance.LoadData(false, true);
                                 await ImageService.Instance.InvalidateCacheEntryAsync(MasterViewModel.Instance.CurrentStudent.ImageFileName, CacheType.All, false);
-                                MasterViewModel.Instance.CurrentStudent.ImageFileName2.Notify();
+                                MasterViewModel.Instance.CurrentStudent.NotifyImageFileName.Notify();
                                 if (pop)
                                 {
                                     // Yielding lets the queued refresh work run before the page is

@@ -70,10 +70,10 @@ namespace KidsBookTeacher.Model
         [Ignore, JsonIgnore]
         public string ImageFileName => Path.Combine(App.ProfilePhotoFolder, ID.ToString() + ".jpg");
 
-        NotifyString _imagefilename2;
+        NotifyString _notifyimagefilename;
         /// <summary>The photo's path, for views that must redraw when the photo file changes.</summary>
         [Ignore, JsonIgnore]
-        public NotifyString ImageFileName2 => _imagefilename2 ?? (_imagefilename2 = new NotifyString(ImageFileName));
+        public NotifyString NotifyImageFileName => _notifyimagefilename ?? (_notifyimagefilename = new NotifyString(ImageFileName));
 
         [Ignore, JsonIgnore]
         public ImageSource ProfileImage => File.Exists(ImageFileName) ? ImageFileName : "ic_person";
