@@ -170,7 +170,7 @@ namespace KidsBookTeacher.ViewModels
             var sorted = students.OrderBy(student => !student.HasNewMessages)
                 .ThenBy(student => student.Status)
                 .ThenBy(student => student.Name)
-                .GroupBy(student => student.NameSort).Select(monkeyGroup => new Grouping<string, Student>(monkeyGroup.Key, monkeyGroup.ToList())).ToList();
+                .GroupBy(student => student.NameSort).Select(section => new Grouping<string, Student>(section.Key, section.ToList())).ToList();
             Students.AddRange(sorted);
             Students.Notify();
             // Raised here rather than in the setter, so the binding updates only after the reload

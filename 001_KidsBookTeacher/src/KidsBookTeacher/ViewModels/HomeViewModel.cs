@@ -93,8 +93,8 @@ namespace KidsBookTeacher.ViewModels
         {
             // An ID already stored means an update, otherwise an insert, so the caller decides
             // which by the ID it sets.
-            var lstevents = DBManager.getDB().Database.Table<CalendarEvent>().Where(i => i.ID == calevent.ID).FirstOrDefault();
-            if (lstevents != null)
+            var stored = DBManager.getDB().Database.Table<CalendarEvent>().Where(i => i.ID == calevent.ID).FirstOrDefault();
+            if (stored != null)
             {
                 DBManager.getDB().Database.Update(calevent);
             }

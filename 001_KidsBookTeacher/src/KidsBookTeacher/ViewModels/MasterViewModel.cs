@@ -124,25 +124,25 @@ namespace KidsBookTeacher.ViewModels
         public void LoadTeacherSettings()
         {
             // Each of these settings must hold a JSON array of strings.
-            School _thisschool = CurrentSchool;
+            School school = CurrentSchool;
 
             // Load attitude
-            AttitudeValues = JsonConvert.DeserializeObject<string[]>(_thisschool.AttitudeValues).ToList();
+            AttitudeValues = JsonConvert.DeserializeObject<string[]>(school.AttitudeValues).ToList();
             // The placeholder takes index 0, so the school's own values start at index 1.
             AttitudeValues.Insert(0, "<Sin Valor>");
 
             // Load Activity
-            ActivityValues = JsonConvert.DeserializeObject<string[]>(_thisschool.ActivityValues).ToList();
+            ActivityValues = JsonConvert.DeserializeObject<string[]>(school.ActivityValues).ToList();
             ActivityValues.Insert(0, "<Sin Valor>");
 
             // Load FoodMenu
-            FoodMenuTypes = JsonConvert.DeserializeObject<string[]>(_thisschool.FoodMenuTypes).ToList();
+            FoodMenuTypes = JsonConvert.DeserializeObject<string[]>(school.FoodMenuTypes).ToList();
 
             // Load alert messages
-            CustomAlerts = JsonConvert.DeserializeObject<string[]>(_thisschool.CustomAlerts);
+            CustomAlerts = JsonConvert.DeserializeObject<string[]>(school.CustomAlerts);
 
             // Load student's properties
-            StudentProperties = JsonConvert.DeserializeObject<string[]>(_thisschool.StudentProperties).ToList();
+            StudentProperties = JsonConvert.DeserializeObject<string[]>(school.StudentProperties).ToList();
 
             // Load Bottle 
             BottleValues = new List<string>();
@@ -193,13 +193,13 @@ namespace KidsBookTeacher.ViewModels
                 Groups = groups;
             }
 
-            foreach (Group i in Groups)
+            foreach (Group group in Groups)
             {
                 // generate groups list
-                if (!((groupType == GroupType.Group) && (i.ID == CurrentGroup.ID)))
+                if (!((groupType == GroupType.Group) && (group.ID == CurrentGroup.ID)))
                 {
-                    MenuItem menugroup = new MenuItem(i.Name, i.Name, "", "ic_group", MenuItem.MenuItemTypeEnum.Group, i.HasNewMessages, i.HasNewPrivateMessages ? Color.Red : Color.Green);
-                    menugroup.AssociatedGroup = i;
+                    MenuItem menugroup = new MenuItem(group.Name, group.Name, "", "ic_group", MenuItem.MenuItemTypeEnum.Group, group.HasNewMessages, group.HasNewPrivateMessages ? Color.Red : Color.Green);
+                    menugroup.AssociatedGroup = group;
                     MenuItems.Add(menugroup);
                 }
             }
@@ -259,13 +259,13 @@ namespace KidsBookTeacher.ViewModels
 
         public async Task<bool> DownloadDocument(WebAPI api, Document document, CancellationTokenSource cts)
         {
-            using (HttpResponseMessage photo = await api.getAPI.GetDocument(document.ID))
+            using (HttpResponseMessage response = await api.getAPI.GetDocument(document.ID))
             {
                 // Any non-200 or null response returns false and writes nothing.
-                if ((photo != null) && (photo.StatusCode == HttpStatusCode.OK))
+                if ((response != null) && (response.StatusCode == HttpStatusCode.OK))
                 {
                     string filename = System.IO.Path.Combine(App.DocumentFolderPath, document.ID.ToString() + DocumentUtils.GetFileExtension(document.ContentType));
-                    using (var content = await photo.Content.ReadAsStreamAsync())
+                    using (var content = await response.Content.ReadAsStreamAsync())
                     {
                         await Dortatro.Utils.StreamUtils.SaveStreamToFile(filename, content, cts.Token);
                     }

@@ -719,18 +719,18 @@ namespace KidsBookTeacher.ViewModels
                 // Values shorter than the enum range are padded with 0. Unknown characters make
                 // IndexOf return -1, which is also read as 0.
                 int sz = r.Values.Length;
-                List<NotifyInt> a = new List<NotifyInt>();
+                List<NotifyInt> values = new List<NotifyInt>();
                 for (int i = 0; i < Enum.GetValues(typeof(ReportItemType)).Cast<int>().Max(); i++)
                 {
-                    int v = 0;
+                    int value = 0;
                     if (i < sz)
                     {
-                        v = "0123456789ABCDEFGHIJK".IndexOf(r.Values[i]);
+                        value = "0123456789ABCDEFGHIJK".IndexOf(r.Values[i]);
                     }
-                    if (v < 0) v = 0;
-                    a.Add(new NotifyInt(v));
+                    if (value < 0) value = 0;
+                    values.Add(new NotifyInt(value));
                 }
-                ReportValues = a.ToArray();
+                ReportValues = values.ToArray();
 
                 IsAbsentReport_Flag = IsAbsentReport;
             }
@@ -962,12 +962,12 @@ namespace KidsBookTeacher.ViewModels
         /// </summary>
         public static async Task<bool> SyncReports(WebAPI api)
         {
-            Teacher t = MasterViewModel.Instance.CurrentTeacher;
+            Teacher teacher = MasterViewModel.Instance.CurrentTeacher;
 
-            DataModelManager dmm = new DataModelManager(t.SchoolID);
+            DataModelManager dmm = new DataModelManager(teacher.SchoolID);
 
             dmm.AddTableType(typeof(FoodMenu));
-            dmm.AddTableType(typeof(Report), GetReportsStatus(t.SchoolID));
+            dmm.AddTableType(typeof(Report), GetReportsStatus(teacher.SchoolID));
 
             var status = dmm.getStatus();
 
@@ -979,7 +979,7 @@ namespace KidsBookTeacher.ViewModels
                 try
                 {
                     LoginPage.InsertOrUpdate<FoodMenu>(res.FoodMenus);
-                    UpdateReports(res.Reports, t.SchoolID);
+                    UpdateReports(res.Reports, teacher.SchoolID);
                 }
                 finally
                 {
@@ -1081,7 +1081,7 @@ namespace KidsBookTeacher.ViewModels
                             rep.DessertMenu = saved_report.DessertMenu;
                         }
 
-                        var aRep = rep.Values.ToCharArray();
+                        var rep_values = rep.Values.ToCharArray();
 
                         // Items other than the poo block are merged one character per
                         // ReportItemType index. Absent is the first index, so a locally changed
@@ -1095,8 +1095,8 @@ namespace KidsBookTeacher.ViewModels
                             if (rit == ReportItemType.Pee || rit == ReportItemType.Deposition6)
                             {
                                 // Estos valores se informan sumando lo recibido a lo del informe original
-                                int num_baseadd = int.Parse(saved_report.Values[(int)rit].ToString()) - int.Parse(saved_report_base.Values[(int)rit].ToString());
-                                int new_val = int.Parse(aRep[(int)rit].ToString()) + num_baseadd;
+                                int local_change = int.Parse(saved_report.Values[(int)rit].ToString()) - int.Parse(saved_report_base.Values[(int)rit].ToString());
+                                int new_val = int.Parse(rep_values[(int)rit].ToString()) + local_change;
                                 if (new_val < 0)
                                 {
                                     new_val = 0;
@@ -1106,14 +1106,14 @@ namespace KidsBookTeacher.ViewModels
                                 {
                                     new_val = 4;
                                 }
-                                aRep[(int)rit] = new_val.ToString()[0];
+                                rep_values[(int)rit] = new_val.ToString()[0];
                             }
                             else if (!(rit >= ReportItemType.Deposition1 && rit <= ReportItemType.ResultFecal))
                             {
                                 // El resto de valores se informan cambiando el valor del informe en curso si el valor en el informe base y el de la escritora es diferente
                                 if (saved_report_base.Values[(int)rit] != saved_report.Values[(int)rit])
                                 {
-                                    aRep[(int)rit] = saved_report.Values[(int)rit];
+                                    rep_values[(int)rit] = saved_report.Values[(int)rit];
                                 }
                             }
                         }
@@ -1130,7 +1130,7 @@ namespace KidsBookTeacher.ViewModels
                             var rep_foodtimes = TimesArrayAndValuesToTuple(DeserializeTimes(rep.FoodTimes, num_foodtimes), rep.Values, (int)ReportItemType.Breaktfast);
 
                             var res_foodtimes = MergeTimes(base_foodtimes, saved_foodtimes, rep_foodtimes);
-                            rep.FoodTimes = JsonConvert.SerializeObject(TupleToTimesArrayAndValuesUpdate(res_foodtimes, num_foodtimes, num_foodtimes, ref aRep, (int)ReportItemType.Breaktfast));
+                            rep.FoodTimes = JsonConvert.SerializeObject(TupleToTimesArrayAndValuesUpdate(res_foodtimes, num_foodtimes, num_foodtimes, ref rep_values, (int)ReportItemType.Breaktfast));
                         }
 
                         // Informes de caca o pipi. El resultado final debe ser, borrar las tomas que se quitaron en el informe guardado, e introducir las nuevas.
@@ -1142,9 +1142,9 @@ namespace KidsBookTeacher.ViewModels
                         // The poo times array has 5 slots, but only as many pairs as the merged
                         // ResultFecal count are written back. The remaining slots and their value
                         // characters are set to zero.
-                        rep.PooTimes = JsonConvert.SerializeObject(TupleToTimesArrayAndValuesUpdate(res_poos_times, 5, int.Parse(aRep[(int)ReportItemType.ResultFecal].ToString()), ref aRep, (int)ReportItemType.Deposition1));
+                        rep.PooTimes = JsonConvert.SerializeObject(TupleToTimesArrayAndValuesUpdate(res_poos_times, 5, int.Parse(rep_values[(int)ReportItemType.ResultFecal].ToString()), ref rep_values, (int)ReportItemType.Deposition1));
 
-                        rep.Values = new string(aRep);
+                        rep.Values = new string(rep_values);
 
                         if (saved_report_base.Message != saved_report.Message)
                         {
@@ -1239,15 +1239,15 @@ namespace KidsBookTeacher.ViewModels
         /// </summary>
         private static int[] DeserializeTimes(String times, int num_values)
         {
-            int[] a = new int[num_values];
+            int[] result = new int[num_values];
             try
             {
-                int[] b = JsonConvert.DeserializeObject<Int32[]>(times);
+                int[] parsed = JsonConvert.DeserializeObject<Int32[]>(times);
                 for (int i = 0; i < num_values; i++)
                 {
-                    a[i] = b[i];
+                    result[i] = parsed[i];
                 }
-                return a;
+                return result;
             }
             catch (Exception)
             {
@@ -1319,29 +1319,29 @@ namespace KidsBookTeacher.ViewModels
         /// <summary>
         /// Inverse of TimesArrayAndValuesToTuple. It writes array_size times and also overwrites
         /// array_size value characters in values. Slots past the first min(count, num_tuples)
-        /// become time 0 and '0'. vv must be in 0..20 to index the digit alphabet.
+        /// become time 0 and '0'. Each value must be in 0..20 to index the digit alphabet.
         /// </summary>
         private static int[] TupleToTimesArrayAndValuesUpdate(List<Tuple<int, int>> times, int array_size, int num_tuples, ref char[] values, int value_base_index)
         {
             int[] arraytimes = new int[array_size];
             int size = Math.Min(Math.Min(times.Count, num_tuples), array_size);
 
-            int av, vv;
+            int slot_time, slot_value;
             for (int i = 0; i < array_size; i++)
             {
                 if (i < size)
                 {
-                    av = times[i].Item1;
-                    vv = times[i].Item2;
+                    slot_time = times[i].Item1;
+                    slot_value = times[i].Item2;
                 }
                 else
                 {
-                    av = 0;
-                    vv = 0;
+                    slot_time = 0;
+                    slot_value = 0;
                 }
 
-                arraytimes[i] = av;
-                values[value_base_index + i] = "0123456789ABCDEFGHIJK"[vv];
+                arraytimes[i] = slot_time;
+                values[value_base_index + i] = "0123456789ABCDEFGHIJK"[slot_value];
             }
 
             return arraytimes;
