@@ -16,10 +16,10 @@ namespace Dortatro.Pages
         /// Send is enabled only once a recording has finished; the page raises ChangeCanExecute
         /// when the service reports one, otherwise the toolbar button stays disabled.
         /// </summary>
-        public Command SendAudioCommand => sendAudioCommand ?? (sendAudioCommand = new Command(() => { SendAudio(); }, () => { return HasHecorded; }));
+        public Command SendAudioCommand => sendAudioCommand ?? (sendAudioCommand = new Command(() => { SendAudio(); }, () => { return hasRecorded; }));
 
         private IAudioService audioservice;
-        private bool HasHecorded = false;
+        private bool hasRecorded = false;
         private bool isRecording = false;
         private bool isPlaying = false;
         private bool isTimerRunning = false;
@@ -66,7 +66,7 @@ namespace Dortatro.Pages
         /// </summary>
         private void Audioservice_OnRecorded(object sender, EventArgs e)
         {
-            HasHecorded = true;
+            hasRecorded = true;
             SendAudioCommand.ChangeCanExecute();
             DisableAll();
             StopRecording();

@@ -143,36 +143,36 @@ namespace Dortatro.Pages {
         }
 
         void UpdateChart() {
-            int item1, item2, item3, item4, item5;
+            int ateNothing, ateLittle, ateEnough, ateAll, ateSeconds;
             if (_currentdish == 0) {
-                item1 = Data.FirstDish1;
-                item2 = Data.FirstDish2;
-                item3 = Data.FirstDish3;
-                item4 = Data.FirstDish4;
-                item5 = Data.FirstDish5;
+                ateNothing = Data.FirstDish1;
+                ateLittle = Data.FirstDish2;
+                ateEnough = Data.FirstDish3;
+                ateAll = Data.FirstDish4;
+                ateSeconds = Data.FirstDish5;
             } else if (_currentdish == 1) {
-                item1 = Data.SecondDish1;
-                item2 = Data.SecondDish2;
-                item3 = Data.SecondDish3;
-                item4 = Data.SecondDish4;
-                item5 = Data.SecondDish5;
+                ateNothing = Data.SecondDish1;
+                ateLittle = Data.SecondDish2;
+                ateEnough = Data.SecondDish3;
+                ateAll = Data.SecondDish4;
+                ateSeconds = Data.SecondDish5;
             } else {
-                item1 = Data.Dessert1;
-                item2 = Data.Dessert2;
-                item3 = Data.Dessert3;
-                item4 = Data.Dessert4;
-                item5 = Data.Dessert5;
+                ateNothing = Data.Dessert1;
+                ateLittle = Data.Dessert2;
+                ateEnough = Data.Dessert3;
+                ateAll = Data.Dessert4;
+                ateSeconds = Data.Dessert5;
             }
 
 
             // Indices 0-4 are the five eaten levels in constructor order, and 5 is absences;
             // reordering the Add calls in the constructor would put values under the wrong labels
             // and colours.
-            ChartData[0].Value = item1;
-            ChartData[1].Value = item2;
-            ChartData[2].Value = item3;
-            ChartData[3].Value = item4;
-            ChartData[4].Value = item5;
+            ChartData[0].Value = ateNothing;
+            ChartData[1].Value = ateLittle;
+            ChartData[2].Value = ateEnough;
+            ChartData[3].Value = ateAll;
+            ChartData[4].Value = ateSeconds;
             ChartData[5].Value = Data.Absent;
             // Values are changed in place on existing items, so the list is told explicitly to
             // refresh the ring and the grid.

@@ -30,7 +30,7 @@ namespace Dortatro.Pages.Messaging
             _Instance._callback = callback;
             _Instance.Images = images;
 
-            var l = new List<Tuple<NotifyString, NotifyString>>();
+            var rows = new List<Tuple<NotifyString, NotifyString>>();
             Int32 i = 0;
             var first = new NotifyString(null);
             var second = new NotifyString(null);
@@ -49,7 +49,7 @@ namespace Dortatro.Pages.Messaging
                 // instance, which the editor receives on tap.
                 if (i == 2)
                 {
-                    l.Add(new Tuple<NotifyString, NotifyString>(first, second));
+                    rows.Add(new Tuple<NotifyString, NotifyString>(first, second));
                     i = 0;
                     first = new NotifyString(null);
                     second = new NotifyString(null);
@@ -59,9 +59,9 @@ namespace Dortatro.Pages.Messaging
             {
                 // With an odd count the last row gets a null second item; the XAML hides the
                 // second editor icon when Item2 is null.
-                l.Add(new Tuple<NotifyString, NotifyString>(first, null));
+                rows.Add(new Tuple<NotifyString, NotifyString>(first, null));
             }
-            _Instance.GroupedList = l;
+            _Instance.GroupedList = rows;
             BindableLayout.SetItemsSource(_Instance.listItems, _Instance.GroupedList);
 
             _Instance._Navigation = navigation;
