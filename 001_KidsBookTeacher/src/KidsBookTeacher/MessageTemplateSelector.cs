@@ -39,7 +39,7 @@ namespace KidsBookTeacher
 			{
 				// Sender 0 selects the sent layouts; any other value, including negatives, falls
 				// to received.
-				if (((Model.Message)item).Sender == 0)
+				if (((Model.Message)item).Sender == Model.MessageSenderEnum.Teacher)
 				{
 					if (((Model.Message)item).IsThumb)
 					{					
@@ -65,7 +65,7 @@ namespace KidsBookTeacher
 			}
 			else
 			{
-				if (((Model.Message)item).Sender == 0)
+				if (((Model.Message)item).Sender == Model.MessageSenderEnum.Teacher)
 				{				
 					return TextSentTemplate;
 				}
