@@ -173,7 +173,7 @@ namespace KidsBookTeacher
             InitializeComponent();
 
             // Opens the database before LoginPage is built, so the login page can read from it.
-            DBManager dbmgr = DBManager.getDB(); //Initialize DB
+            DBManager.getDB(); //Initialize DB
             MainPage = LoginPage.Instance();
         }
         protected override void OnStart()

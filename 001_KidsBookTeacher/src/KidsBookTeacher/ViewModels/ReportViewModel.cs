@@ -348,8 +348,7 @@ namespace KidsBookTeacher.ViewModels
                 int index = students.FindIndex(x => x.ID == MasterViewModel.Instance.CurrentStudent.ID);
                 if (students.Count > index + 1)
                 {
-                    Student nextstudent = students[index + 1];
-                    MasterViewModel.Instance.CurrentStudent = nextstudent;
+                    MasterViewModel.Instance.CurrentStudent = students[index + 1];
                 }
             });
 
