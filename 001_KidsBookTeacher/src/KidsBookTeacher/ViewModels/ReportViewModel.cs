@@ -304,34 +304,34 @@ namespace KidsBookTeacher.ViewModels
                     if (foodmenu != null && !String.IsNullOrWhiteSpace(MasterViewModel.Instance.FoodMenuTypes[i]))
                     {
                         int index = i;
-                        string s = "";
+                        string option = "";
                         switch (menutype)
                         {
                             case 1:
                                 if (Firstdish_Foodmenu != null && (foodmenu.MenuType == Firstdish_Foodmenu.MenuType))
                                 {
-                                    s = "> ";
+                                    option = "> ";
                                 }
-                                s += foodmenu.FirstDish;
+                                option += foodmenu.FirstDish;
                                 break;
 
                             case 2:
                                 if (Seconddish_Foodmenu != null && (foodmenu.MenuType == Seconddish_Foodmenu.MenuType))
                                 {
-                                    s = "> ";
+                                    option = "> ";
                                 }
-                                s += foodmenu.SecondDish;
+                                option += foodmenu.SecondDish;
                                 break;
 
                             case 3:
                                 if (Dessertdish_Foodmenu != null && (foodmenu.MenuType == Dessertdish_Foodmenu.MenuType))
                                 {
-                                    s = "> ";
+                                    option = "> ";
                                 }
-                                s += foodmenu.Desert;
+                                option += foodmenu.Desert;
                                 break;
                         }
-                        actionSheetConfig.Add(s, () => { OnMenuTypeClicked(menutype, index); });
+                        actionSheetConfig.Add(option, () => { OnMenuTypeClicked(menutype, index); });
                     }
                 }
                 UserDialogs.Instance.ActionSheet(actionSheetConfig);
